@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace ActOutlookAddIn.Services
+{
+    using ActOutlookAddIn.Dialogs;
+
+    /// <summary>
+    /// Shows notification forms and keeps each open toast form by Key until it closes.
+    /// </summary>
+    public class NotificationService : INotificationService
+    {
+        private readonly Dictionary<string, Form> _notifications = new Dictionary<string, Form>();
+        private FailedToConnectMessageForm _unableToShow;
+
+        public void ShowNotification(string title, string message)
+        {
+            var form = new ToastForm(title, message) { TopMost = true };
+            // Subscribe before showing, so that closing the form always removes its entry and
+            // disposes it.
+            form.FormClosed += this.Form_FormClosed;
+            // Dictionary.Add throws an ArgumentException if a toast with the same Key is still
+            // open.
+            this._notifications.Add(form.Key, form);
+            form.ShowNotifications();
+        }
+
+        private void Form_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // Only ToastForm senders are tracked; any other sender is ignored.
+            if (!(sender is ToastForm toastForm))
+            {
+                return;
+            }
+
+            this._notifications.Remove(toastForm.Key);
+            toastForm.Dispose();
+        }
+
+        public void ShowUnableToConnectNotification()
+        {
+            this._unableToShow = new FailedToConnectMessageForm();
+            this._unableToShow.Closed += this._unableToShow_Closed;
+            this._unableToShow.Show();
+        }
+
+        private void _unableToShow_Closed(object sender, EventArgs e)
+        {
+            // Unhook the handler before disposing, then clear the field so a later call starts
+            // fresh.
+            this._unableToShow.Closed -= this._unableToShow_Closed;
+            this._unableToShow.Dispose();
+            this._unableToShow = null;
+        }
+    }
+}
