@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Caching;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
@@ -24,4 +25,15 @@ namespace ActOutlookAddIn
     /// Outcome of trying to create a contact: created, not created, or no match found.
     /// </summary>
     public enum CreateStatus { Create, NotCreated, NoMatches }
+
+    /// <summary>
+    /// What Quick Attach did for one mail: its outcome, the contacts it concerned and the line
+    /// that names the mail in the summary.
+    /// </summary>
+    public class CreateAction
+    {
+        public CreateStatus Status { get; set; }
+        public List<Contact> Contacts { get; set; }
+        public string SubjectLine { get; set; }
+    }
 }

@@ -21,6 +21,15 @@ namespace ActOutlookAddIn
 {
     public partial class ActRibbon
     {
+        private ILogSupport _log;
+        private INotificationService _notifications;
+
+        public ActRibbon()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Resolves the log and notification services before anything else runs, because every
         /// other handler in this class uses them.
@@ -144,7 +153,7 @@ namespace ActOutlookAddIn
                         // The dialog's result is read here on the dispatcher thread. The awaited
                         // BeginInvoke completes only after ShowDialog returns, so dialogResult is
                         // already set when the check below reads it.
-                        dialogResult = newContact.ShowDialog(isWindows: true) ?? false;
+                        dialogResult = newContact.ShowDialog(doInterop: true) ?? false;
                     })); // This dispatcher call is how we are able to get our Wpf Dialog window to be modal over the Winforms GUI.
 
                     if (dialogResult)
@@ -595,7 +604,7 @@ namespace ActOutlookAddIn
 
                 var dialog = new Dialogs.CreateActivity(activityService.ActivityTypes, subject, details, pairs);
 
-                var res = dialog.ShowDialog(isWindows: true);
+                var res = dialog.ShowDialog(doInterop: true);
 
                 if (res.HasValue && res.Value)
                 {
@@ -665,7 +674,7 @@ namespace ActOutlookAddIn
                     try
                     {
                         _log.LogDebug($"ChangePreferences_Click * BeginInvoke * ShowDialog");
-                        dialogResult = chgPreferences.ShowDialog(isWindows: true) ?? false;
+                        dialogResult = chgPreferences.ShowDialog(doInterop: true) ?? false;
                     }
                     catch (Exception  ex)
                     {

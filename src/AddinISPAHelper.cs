@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 
 using Act.Outlook.WebAPI;
+using ActOutlookAddIn.Services;
 
 namespace ActOutlookAddIn
 {

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 namespace ActOutlookAddIn
 {
 	using ActOutlookAddIn.Services;
-	using ActOutlookAddIn.Utilities;
 	using System.Runtime.Caching;
 	using System.Runtime.InteropServices;
 	using Exception = System.Exception;
@@ -49,6 +48,58 @@ namespace ActOutlookAddIn
 		/// </summary>
 		private static readonly CacheItemPolicy EmailEntryIdCacheEvictionPolicy = new CacheItemPolicy() { SlidingExpiration = TimeSpan.FromMinutes(1) };
 		private static readonly MemoryCache EmailEntryIdCache = new MemoryCache("HandledMailItemEntryIds");
+
+		#endregion
+
+		#region Construction
+
+		/// <summary>
+		/// Keeps Outlook's application, session and window collections, wraps the explorers that are
+		/// already open and subscribes to the application's events. The folders are hooked once MAPI
+		/// logon completes.
+		/// </summary>
+		public OutlookApplication(Microsoft.Office.Interop.Outlook.Application application)
+		{
+			m_Application = application;
+			m_Session = m_Application.Session;
+			m_Explorers = m_Application.Explorers;
+			m_Inspectors = m_Application.Inspectors;
+			m_ExplorerWindows = new List<OutlookExplorer>();
+			m_InspectorWindows = new List<OutlookInspector>();
+			_activeEmail = m_Session.CurrentUser.AddressEntry.Address;
+
+			foreach (Microsoft.Office.Interop.Outlook.Explorer explorer in m_Explorers)
+				OutlookApplication_NewExplorer(explorer);
+
+			var applicationEvents = (ApplicationEvents_11_Event)m_Application;
+			applicationEvents.ItemSend += OutlookApplication_ItemSend;
+			applicationEvents.NewMailEx += OutlookApplication_NewMailEx;
+			applicationEvents.Quit += OutlookApplication_Quit;
+			applicationEvents.ItemLoad += OutlookApplication_ItemLoad;
+			applicationEvents.MAPILogonComplete += OutlookApplication_MAPILogonComplete;
+			applicationEvents.OptionsPagesAdd += OutlookApplication_OptionPagesAdd;
+			((ExplorersEvents_Event)m_Explorers).NewExplorer += OutlookApplication_NewExplorer;
+			((InspectorsEvents_Event)m_Inspectors).NewInspector += OutlookApplication_NewInspector;
+		}
+
+		/// <summary>
+		/// Keeps the Inbox, Sent Items and Calendar items, the folder trees that count as Inbox and
+		/// Sent Items, and the Outbox's id; new items in the Inbox and the Calendar are handled by
+		/// OutlookItems_ItemAdd.
+		/// </summary>
+		private void HookEvents()
+		{
+			var inbox = m_Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox) as Folder;
+			var sentItems = m_Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail) as Folder;
+			m_InboxFolderItems = inbox.Items;
+			m_SentFolderItems = sentItems.Items;
+			m_CalendarItems = m_Session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar).Items;
+			m_InboxFolderTreeIds = GetEntryIdsForFolderTree(inbox, OlItemType.olMailItem);
+			m_SentFolderTreeIds = GetEntryIdsForFolderTree(sentItems, OlItemType.olMailItem);
+			m_OutboxFolderId = m_Session.GetDefaultFolder(OlDefaultFolders.olFolderOutbox).EntryID;
+			((ItemsEvents_Event)m_InboxFolderItems).ItemAdd += OutlookItems_ItemAdd;
+			((ItemsEvents_Event)m_CalendarItems).ItemAdd += OutlookItems_ItemAdd;
+		}
 
 		#endregion
 

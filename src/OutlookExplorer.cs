@@ -3,7 +3,6 @@ namespace ActOutlookAddIn
     using System;
     using Microsoft.Office.Core;
     using Microsoft.Office.Interop.Outlook;
-    using Ribbons;
     using Outlook = Microsoft.Office.Interop.Outlook;
     using Office = Microsoft.Office.Core;
 
@@ -48,6 +47,40 @@ namespace ActOutlookAddIn
         private Explorer m_Explorer;
         public event EventHandler Close;
         public event EventHandler<InvalidateEventArgs> InvalidateControl;
+
+        /// <summary>
+        /// Wraps the window and follows its folder, selection and close events.
+        /// </summary>
+        public OutlookExplorer(Explorer explorer)
+        {
+            _log = Services.ServiceContainer.Current.Get<ILogSupport>();
+            m_Explorer = explorer;
+            ((ExplorerEvents_10_Event)m_Explorer).Close += OutlookExplorer_Close;
+            ((ExplorerEvents_10_Event)m_Explorer).FolderSwitch += OutlookExplorer_FolderSwitch;
+            ((ExplorerEvents_10_Event)m_Explorer).SelectionChange += OutlookExplorer_SelectionChange;
+            InvalidateControl += OutlookExplorer_InvalidateControl;
+        }
+
+        /// <summary>
+        /// Unhooks Outlook's events before raising Close, so a closed window holds no handlers.
+        /// </summary>
+        private void OutlookExplorer_Close()
+        {
+            try
+            {
+                _log.LogDebug($">>OutlookExplorer_Close({m_Explorer.GetHashCode()})");
+                ((ExplorerEvents_10_Event)m_Explorer).Close -= OutlookExplorer_Close;
+                ((ExplorerEvents_10_Event)m_Explorer).FolderSwitch -= OutlookExplorer_FolderSwitch;
+                ((ExplorerEvents_10_Event)m_Explorer).SelectionChange -= OutlookExplorer_SelectionChange;
+                InvalidateControl -= OutlookExplorer_InvalidateControl;
+                Close?.Invoke(this, EventArgs.Empty);
+                _log.LogDebug($"<<OutlookExplorer_Close({m_Explorer.GetHashCode()})");
+            }
+            catch (Exception e)
+            {
+                _log.LogDebug($"!!! OutlookExplorer_Close: {e.Message}");
+            }
+        }
 
         /// <summary>
         /// Logging only; any COM error from reading the folder is swallowed so Outlook's event is

@@ -3,7 +3,6 @@ namespace ActOutlookAddIn
     using System;
     using Microsoft.Office.Core;
     using Microsoft.Office.Interop.Outlook;
-    using Ribbons;
 
     using Act.Outlook.WebAPI;
 
@@ -65,6 +64,41 @@ namespace ActOutlookAddIn
         /// Typed as ContactItem despite the name.
         /// </summary>
         private readonly ContactItem m_Task;
+
+        /// <summary>
+        /// Wraps the window, keeps its item by type and follows its close event.
+        /// </summary>
+        public OutlookInspector(Inspector inspector)
+        {
+            _log = Services.ServiceContainer.Current.Get<ILogSupport>();
+            m_Inspector = inspector;
+            object item = m_Inspector.CurrentItem;
+            m_Mail = item as MailItem;
+            m_Appointment = item as AppointmentItem;
+            m_Contact = item as ContactItem;
+            m_Task = item as ContactItem;
+            ((InspectorEvents_10_Event)m_Inspector).Close += OutlookInspector_Close;
+            InvalidateControl += OutlookInspector_InvalidateControl;
+        }
+
+        /// <summary>
+        /// Unhooks Outlook's event before raising Close, so a closed window holds no handlers.
+        /// </summary>
+        private void OutlookInspector_Close()
+        {
+            try
+            {
+                _log.LogDebug($">>OutlookInspector_Close({m_Inspector.GetHashCode()})");
+                ((InspectorEvents_10_Event)m_Inspector).Close -= OutlookInspector_Close;
+                InvalidateControl -= OutlookInspector_InvalidateControl;
+                Close?.Invoke(this, EventArgs.Empty);
+                _log.LogDebug($"<<OutlookInspector_Close({m_Inspector.GetHashCode()})");
+            }
+            catch (Exception e)
+            {
+                _log.LogDebug($"!!! OutlookInspector_Close: {e.Message}");
+            }
+        }
 
         /// <summary>
         /// Errors are logged and swallowed so a failed refresh never reaches Outlook's event pump.

@@ -1,4 +1,3 @@
-using ActOutlookAddIn.Utilities;
 using System;
 using System.Windows;
 using System.Windows.Controls;

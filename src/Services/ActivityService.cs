@@ -353,7 +353,7 @@ namespace ActOutlookAddIn.Services
 
                 IContactService contactService = ServiceContainer.Current.Get<IContactService>();
                 // .Result blocks the calling thread until contact lookup completes.
-                List<Contact> addrMatches = contactService.GetContactsFromEmail(emailAddressFromAttacher).Result;
+                List<Contact> addrMatches = contactService.GetContactsFromEmail(emailAddressFromAttacher, contactService.EmailFields().Result).Result;
 
                 _logSupport.LogDebug($"{nameof(CreateActivity)}_Click * Creating an Activity");
                 ActOutlookAddIn.Dialogs.CreateActivity Activity = new ActOutlookAddIn.Dialogs.CreateActivity(ActivityTypes, subjectContent, bodyContent, addrMatches, item);
