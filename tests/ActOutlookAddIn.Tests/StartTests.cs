@@ -1,0 +1,65 @@
+using System.Linq;
+using System.Net;
+using Act.Outlook.WebAPI;
+using Act.Outlook.WebAPI.Repository;
+using ActOutlookAddIn.Services;
+using Microsoft.Office.Interop.Outlook.StandIn;
+using Microsoft.Office.Tools.Ribbon.StandIn;
+using Xunit;
+
+namespace ActOutlookAddIn.Tests
+{
+    /// <summary>Job 1: start and sign-in.</summary>
+    [Collection("AddIn")]
+    public class StartTests
+    {
+        private readonly AddInFixture _addIn;
+
+        public StartTests(AddInFixture addIn)
+        {
+            _addIn = addIn;
+        }
+
+        [Fact]
+        public void StartupBuildsTheServicesLoadsTheRibbonAndTheCaches()
+        {
+            var container = ServiceContainer.Current;
+            Assert.NotNull(container.Get<IApiClient>());
+            Assert.NotNull(container.Get<IMetadataClient>());
+            Assert.NotNull(container.Get<IAttachmentsClient>());
+            Assert.Equal("Quick Attach to Contacts", RibbonStandIn.FindButton(_addIn.Ribbon, "QuickAttachToContacts").Label);
+            Assert.Single(OutlookApplication.ExplorerWindows);
+            Assert.Equal("user-1", container.Get<IUserService>().CurrentUserInfo.Id);
+            Assert.Equal(new[] { "Call", "Meeting", "All-Day Event" }, container.Get<IActivityService>().ActivityTypes.Select(t => t.Name));
+            Assert.Equal(2, container.Get<IGroupService>().Groups.Count);
+            Assert.True(container.Get<IPreferenceService>().Preferences.ContainsKey("ALLOW_EMAIL_ATTACHMENTS"));
+        }
+
+        [Fact]
+        public void SignInIsRefusedWithAWrongPassword()
+        {
+            try
+            {
+                _addIn.SaveSettings(AddInFixture.UserName, "wrong");
+                var configuration = new ActWebApiConfiguration();
+                Assert.True(configuration.IsInitialized());
+                var client = new ApiClient(configuration, ServiceContainer.Current.Get<ILogSupport>());
+                var response = client.RefreshAuthenticationTokenAsync().Result;
+                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+                Assert.Null(response.Result);
+            }
+            finally
+            {
+                _addIn.SaveSettings(AddInFixture.UserName, AddInFixture.Password);
+            }
+        }
+
+        [Fact]
+        public void CleanupRemovesTheOldAddressBookFolderOnly()
+        {
+            var contacts = _addIn.Outlook.Session.Contacts;
+            new OldAddressBookCleanupModule(ServiceContainer.Current.Get<ILogSupport>()).DoCleanup();
+            Assert.Equal(new[] { "Suppliers" }, contacts.Folders.Cast<StandInFolder>().Select(f => f.Name));
+        }
+    }
+}
