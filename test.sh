@@ -4,13 +4,16 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
-export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)/registry}"
 dotnet build ActOutlookAddIn.sln -nologo -v quiet
 out=tests/ActOutlookAddIn.Tests/bin/Debug/net48
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-results="$(mktemp -d)/results.xml"
+work="$(mktemp -d)"
+results="$work/results.xml"
+# The tests save the add-in's settings in the registry: keep Mono's registry (HKCU lives under
+# HOME, HKLM under MONO_REGISTRY_PATH) and the add-in's log apart from the user's.
+export MONO_REGISTRY_PATH="$work/registry"
 set +e
-(cd "$out" && xvfb-run -a mono "$runner" ActOutlookAddIn.Tests.dll -noshadow -parallel none -xml "$results")
+(cd "$out" && HOME="$work" xvfb-run -a mono "$runner" ActOutlookAddIn.Tests.dll -noshadow -parallel none -xml "$results")
 status=$?
 set -e
 python3 - "$results" <<'PY'
