@@ -190,6 +190,7 @@ namespace ActOutlookAddIn.Services
                         {
                             _logSupport.LogDebug(string.Format("preferencesResponse.StatusCode {0} - Id {1}", response.StatusCode, response.Result.Id));
                             this.AddToChangeSummary(ref changeSummary, "ADDED", chgPreference);
+                            locPreference.Id = response.Result.Id; // the server's id, so a later edit can PUT it
                             // The key matches the one just missed by TryGetValue, so Add cannot
                             // hit a duplicate here.
                             Preferences.Add(locPreference.Name, locPreference);
