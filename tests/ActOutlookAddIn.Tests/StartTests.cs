@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Net;
 using Act.Outlook.WebAPI;
@@ -52,6 +53,14 @@ namespace ActOutlookAddIn.Tests
             {
                 _addIn.SaveSettings(AddInFixture.UserName, AddInFixture.Password);
             }
+        }
+
+        [Fact]
+        public void SynchronizeNowLooksForTheSyncProgramUnderTheSavedInstallPath()
+        {
+            // Job 9 runs here up to Windows' user32; it rests on the install path the installer saved.
+            Assert.Equal(Path.GetDirectoryName(typeof(AddInFixture).Assembly.Location), AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Windows));
+            Assert.Null(AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Web));
         }
 
         [Fact]
