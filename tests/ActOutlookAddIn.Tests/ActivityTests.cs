@@ -34,8 +34,6 @@ namespace ActOutlookAddIn.Tests
         private static ActivityOccurrence FindByExternalId(string globalId) =>
             (ActivityOccurrence)typeof(ActivityService).GetMethod("GetActivityByExternalId", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Activities, new object[] { globalId });
 
-        private static string[] Ids(JObject item) => item["contacts"].Select(c => (string)c["id"]).ToArray();
-
         [Fact]
         public void AnActivityIsStoredThenFoundByItsExternalIdAndUpdatedInPlace()
         {
@@ -59,7 +57,7 @@ namespace ActOutlookAddIn.Tests
             var stored = _addIn.Stored("activities").Single(a => (string)a["externalId"] == globalId);
             Assert.Equal(id, (string)stored["id"]);
             Assert.Equal("at-meeting", (string)stored["activityTypeId"]);
-            Assert.Equal(new[] { "c-jo", "c-kim" }, Ids(stored));
+            Assert.Equal(new[] { "c-jo", "c-kim" }, AddInFixture.ContactIds(stored));
 
             // The appointment seen again: the lookup finds that activity, and the update keeps it one.
             var found = FindByExternalId(globalId);
@@ -189,10 +187,10 @@ namespace ActOutlookAddIn.Tests
             var data = new OutlookApplication.MailItemData(mail) { manualAttach = true };
             var id = Activities.AddContactHistory(chosen, data, HistoryRecordingOptions.HistoryEmailRecordingOption.DateTimeSubject, false).Result;
 
-            var history = _addIn.Stored("histories").Single(h => (string)h["regarding"] == subject);
+            var history = _addIn.HistoriesRegarding(subject).Single();
             Assert.Equal(id, (string)history["id"]);
             Assert.Equal(102, (int)history.GetValue("historyTypeId", StringComparison.OrdinalIgnoreCase));
-            Assert.Equal(new[] { "c-kim", "c-max" }, Ids(history));
+            Assert.Equal(new[] { "c-kim", "c-max" }, AddInFixture.ContactIds(history));
         }
     }
 }

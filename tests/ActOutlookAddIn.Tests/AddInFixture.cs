@@ -101,8 +101,38 @@ namespace ActOutlookAddIn.Tests
                 return Server.Store[collection].Select(o => (JObject)o.DeepClone()).ToList();
         }
 
-        public List<JObject> HistoriesOf(string contactId) =>
-            Stored("histories").Where(h => h["contacts"].Any(c => (string)c["id"] == contactId)).ToList();
+        public List<JObject> HistoriesRegarding(string subject) =>
+            Stored("histories").Where(h => (string)h["regarding"] == subject).ToList();
+
+        /// <summary>The ids of a stored history's or activity's contacts, in their stored order.</summary>
+        public static string[] ContactIds(JObject item) => item["contacts"].Select(c => (string)c["id"]).ToArray();
+
+        public string StoredPreference(string name) =>
+            (string)Stored("preferences").FirstOrDefault(p => string.Equals((string)p["name"], name, StringComparison.OrdinalIgnoreCase))?["value"];
+
+        /// <summary>Runs the action, then puts the named preferences back as they were stored and reloads them.</summary>
+        public void Restoring(IEnumerable<string> names, Action action)
+        {
+            var previous = names.Select(n => (Name: n, Value: StoredPreference(n))).ToList();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                foreach (var p in previous)
+                    SetPreference(p.Name, p.Value);
+            }
+        }
+
+        /// <summary>Runs the action with these preferences stored, then puts back what was stored before.</summary>
+        public void WithPreferences(Action action, params (string Name, string Value)[] preferences) =>
+            Restoring(preferences.Select(p => p.Name), () =>
+            {
+                foreach (var p in preferences)
+                    SetPreference(p.Name, p.Value);
+                action();
+            });
 
         /// <summary>Stores a preference on the server and reloads the add-in's preferences.</summary>
         public void SetPreference(string name, string value)

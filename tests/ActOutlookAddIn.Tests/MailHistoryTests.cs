@@ -32,11 +32,11 @@ namespace ActOutlookAddIn.Tests
             var mail = SentMail(Jo, "nobody@nowhere.example.net");
             mail.CC = Kim;
             mail.HTMLBody = "<p>Hello<img src=\"cid:logo\"></p>";
-            WithPreferences(() =>
+            _addIn.WithPreferences(() =>
             {
                 var data = RecordSent(mail);
 
-                var history = Assert.Single(HistoriesRegarding(mail.Subject));
+                var history = Assert.Single(_addIn.HistoriesRegarding(mail.Subject));
                 Assert.Equal(16, (int)history["historyTypeID"]);
                 Assert.Equal(new DateTimeOffset(data.SentOn), DateTimeOffset.Parse((string)history["startTime"]));
                 Assert.Equal(new[] { "c-jo", "c-kim" }, ContactIds(history));
@@ -53,11 +53,11 @@ namespace ActOutlookAddIn.Tests
         public void SentMailHistoryKeepsUsersAndMyRecordAsTheOptionsSay(string allowUsers, string excludeMyRecord, string[] expected)
         {
             var mail = SentMail(Jo, Ben, AddInFixture.UserEmail);
-            WithPreferences(() =>
+            _addIn.WithPreferences(() =>
             {
                 RecordSent(mail);
 
-                var history = Assert.Single(HistoriesRegarding(mail.Subject));
+                var history = Assert.Single(_addIn.HistoriesRegarding(mail.Subject));
                 Assert.Equal(expected, ContactIds(history));
             }, ("ALLOW_USER_EMAIL_ATTACHMENTS", allowUsers), (AddInFixture.UserKey("HISTORYSENDEXCLUDEMYRECORD"), excludeMyRecord));
         }
@@ -68,11 +68,11 @@ namespace ActOutlookAddIn.Tests
         public void EmailAsAttachmentUploadsTheSavedMailOnlyWhereTheAdminAllows(string allowAttachments, bool uploaded)
         {
             var mail = SentMail(Kim);
-            WithPreferences(() =>
+            _addIn.WithPreferences(() =>
             {
                 var data = RecordSent(mail);
 
-                var history = Assert.Single(HistoriesRegarding(mail.Subject));
+                var history = Assert.Single(_addIn.HistoriesRegarding(mail.Subject));
                 var attachments = _addIn.Stored("attachments").Where(a => (string)a["historyId"] == (string)history["id"]).ToList();
                 if (!uploaded)
                 {
@@ -118,18 +118,18 @@ namespace ActOutlookAddIn.Tests
         {
             var mail = AddInFixture.Mail("Kim Ames", Kim, "Received " + Guid.NewGuid(), AddInFixture.UserEmail);
             var inbox = _addIn.Outlook.Session.Inbox;
-            WithPreferences(() =>
+            _addIn.WithPreferences(() =>
             {
                 inbox.AddItem(mail, raiseItemAdd: !newMailExFirst);
                 _addIn.Outlook.RaiseNewMailEx(mail.EntryID);
                 if (newMailExFirst)
                     inbox.AddItem(mail);
 
-                Assert.True(AddInFixture.WaitFor(() => HistoriesRegarding(mail.Subject).Any()));
+                Assert.True(AddInFixture.WaitFor(() => _addIn.HistoriesRegarding(mail.Subject).Any()));
             }, (AddInFixture.UserKey("HISTORYRECEIVEPRIVATE"), "TRUE"));
 
-            Assert.False(AddInFixture.WaitFor(() => HistoriesRegarding(mail.Subject).Count > 1, 1500));
-            var history = Assert.Single(HistoriesRegarding(mail.Subject));
+            Assert.False(AddInFixture.WaitFor(() => _addIn.HistoriesRegarding(mail.Subject).Count > 1, 1500));
+            var history = Assert.Single(_addIn.HistoriesRegarding(mail.Subject));
             Assert.Equal(104, (int)history["historyTypeID"]);
             Assert.Equal(new DateTimeOffset(mail.ReceivedTime), DateTimeOffset.Parse((string)history["startTime"]));
             Assert.Equal(new[] { "c-kim" }, ContactIds(history));
@@ -153,7 +153,7 @@ namespace ActOutlookAddIn.Tests
             var marker = AddInFixture.Mail("Kim Ames", Kim, "Marker " + Guid.NewGuid(), AddInFixture.UserEmail);
             var inbox = _addIn.Outlook.Session.Inbox;
 
-            WithPreferences(() =>
+            _addIn.WithPreferences(() =>
             {
                 inbox.AddItem(mail, raiseItemAdd: false);
                 _addIn.Outlook.RaiseNewMailEx(mail.EntryID);
@@ -161,7 +161,7 @@ namespace ActOutlookAddIn.Tests
             inbox.AddItem(marker, raiseItemAdd: false);
             _addIn.Outlook.RaiseNewMailEx(marker.EntryID);
 
-            Assert.True(AddInFixture.WaitFor(() => HistoriesRegarding(marker.Subject).Any()));
+            Assert.True(AddInFixture.WaitFor(() => _addIn.HistoriesRegarding(marker.Subject).Any()));
             // A history with no subject (as the option None would post) still carries the received time.
             var received = new DateTimeOffset(mail.ReceivedTime);
             Assert.DoesNotContain(_addIn.Stored("histories"), h => (string)h["regarding"] == mail.Subject || DateTimeOffset.Parse((string)h["startTime"]) == received);
@@ -169,28 +169,7 @@ namespace ActOutlookAddIn.Tests
 
         #endregion
 
-        private List<JObject> HistoriesRegarding(string subject) =>
-            _addIn.Stored("histories").Where(h => (string)h["regarding"] == subject).ToList();
-
         private static string[] ContactIds(JObject history) =>
-            history["contacts"].Select(c => (string)c["id"]).OrderBy(id => id, StringComparer.Ordinal).ToArray();
-
-        /// <summary>Runs the action with these preferences stored, then puts back what was stored before.</summary>
-        private void WithPreferences(Action action, params (string Name, string Value)[] preferences)
-        {
-            var previous = preferences.Select(p => (p.Name, Value: (string)_addIn.Stored("preferences")
-                .FirstOrDefault(s => string.Equals((string)s["name"], p.Name, StringComparison.OrdinalIgnoreCase))?["value"])).ToList();
-            try
-            {
-                foreach (var p in preferences)
-                    _addIn.SetPreference(p.Name, p.Value);
-                action();
-            }
-            finally
-            {
-                foreach (var p in previous)
-                    _addIn.SetPreference(p.Name, p.Value);
-            }
-        }
+            AddInFixture.ContactIds(history).OrderBy(id => id, StringComparer.Ordinal).ToArray();
     }
 }

@@ -17,24 +17,6 @@ namespace ActOutlookAddIn.Tests
             _addIn = addIn;
         }
 
-        private string StoredValue(string name) =>
-            (string)_addIn.Stored("preferences").FirstOrDefault(p => (string)p["name"] == name)?["value"];
-
-        /// <summary>Runs the test, then puts the named preferences back as they were on the server and reloads.</summary>
-        private void Restoring(string[] names, Action test)
-        {
-            var previous = names.ToDictionary(n => n, StoredValue);
-            try
-            {
-                test();
-            }
-            finally
-            {
-                foreach (var p in previous)
-                    _addIn.SetPreference(p.Key, p.Value);
-            }
-        }
-
         private static Dictionary<string, List<KeyValuePair<string, string>>> Save(params string[] nameValues)
         {
             var changes = new List<KeyValuePair<string, string>>();
@@ -49,7 +31,7 @@ namespace ActOutlookAddIn.Tests
             string sent = AddInFixture.UserKey("HISTORYOPTION");
             string isPrivate = AddInFixture.UserKey("HISTORYPRIVATE");
             string received = AddInFixture.UserKey("HISTORYINCOMINGOPTION");
-            Restoring(new[] { sent, isPrivate, received }, () =>
+            _addIn.Restoring(new[] { sent, isPrivate, received }, () =>
             {
                 _addIn.SetPreference(sent, "None");
                 _addIn.SetPreference(isPrivate, "FALSE");
@@ -63,9 +45,9 @@ namespace ActOutlookAddIn.Tests
                 Assert.Equal(new[] { sent }, summary["EDITED"].Select(p => p.Key));
                 Assert.Equal(new[] { received }, summary["ADDED"].Select(p => p.Key));
                 Assert.Equal(new[] { isPrivate }, summary["FAILED"].Select(p => p.Key));
-                Assert.Equal("DateTimeSubjectMessage", StoredValue(sent));
-                Assert.Equal("EmailAsAttachment", StoredValue(received));
-                Assert.Null(StoredValue(isPrivate));
+                Assert.Equal("DateTimeSubjectMessage", _addIn.StoredPreference(sent));
+                Assert.Equal("EmailAsAttachment", _addIn.StoredPreference(received));
+                Assert.Null(_addIn.StoredPreference(isPrivate));
 
                 // The ribbon reloads the options after the save.
                 var service = ServiceContainer.Current.Get<IPreferenceService>();
@@ -79,7 +61,7 @@ namespace ActOutlookAddIn.Tests
         public void AnOptionAddedCanBeEditedLaterInTheSameSession()
         {
             string received = AddInFixture.UserKey("HISTORYINCOMINGOPTION");
-            Restoring(new[] { received }, () =>
+            _addIn.Restoring(new[] { received }, () =>
             {
                 _addIn.SetPreference(received, null);
                 Assert.True(Save(received, "None").ContainsKey("ADDED"));
@@ -87,7 +69,7 @@ namespace ActOutlookAddIn.Tests
                 var summary = Save(received, "DateTimeSubject");
 
                 Assert.Equal(new[] { received }, summary["EDITED"].Select(p => p.Key));
-                Assert.Equal("DateTimeSubject", StoredValue(received));
+                Assert.Equal("DateTimeSubject", _addIn.StoredPreference(received));
                 Assert.Single(_addIn.Stored("preferences"), p => (string)p["name"] == received);
             });
         }
@@ -107,7 +89,7 @@ namespace ActOutlookAddIn.Tests
         {
             string own = AddInFixture.UserKey(option);
             string other = $"USER-2_EMAIL/ACTEMAIL/{option}";
-            Restoring(new[] { own, other }, () =>
+            _addIn.Restoring(new[] { own, other }, () =>
             {
                 _addIn.SetPreference(own, user == "USER-1" ? value : null);
                 _addIn.SetPreference(other, user == "USER-2" ? value : null);

@@ -29,32 +29,20 @@ namespace ActOutlookAddIn.Tests
         /// </summary>
         private List<(string Title, string Message)> QuickAttach(StandInFolder folder, StandInMailItem[] mails, params string[] options)
         {
-            var names = Enumerable.Range(0, options.Length / 2).Select(i => AddInFixture.UserKey(options[2 * i])).ToList();
-            var previous = names.Select(n => (string)_addIn.Stored("preferences").FirstOrDefault(p => string.Equals((string)p["name"], n, StringComparison.OrdinalIgnoreCase))?["value"]).ToList();
+            var preferences = Enumerable.Range(0, options.Length / 2).Select(i => (AddInFixture.UserKey(options[2 * i]), options[2 * i + 1])).ToArray();
             var open = Application.OpenForms.OfType<ToastForm>().ToList();
-            try
+            _addIn.WithPreferences(() =>
             {
-                for (int i = 0; i < names.Count; i++)
-                    _addIn.SetPreference(names[i], options[2 * i + 1]);
                 foreach (var mail in mails)
                     folder.AddItem(mail, raiseItemAdd: false);
                 _addIn.Explorer.Select(mails);
                 RibbonStandIn.FindButton(_addIn.Ribbon, "QuickAttachToContacts").PerformClick();
-            }
-            finally
-            {
-                for (int i = 0; i < names.Count; i++)
-                    _addIn.SetPreference(names[i], previous[i]);
-            }
+            }, preferences);
             var toasts = Application.OpenForms.OfType<ToastForm>().Except(open).ToList();
             var texts = toasts.Select(t => (t.Controls["lblTitle"].Text, t.Controls["lblMessage"].Text)).ToList();
             toasts.ForEach(t => t.Close());
             return texts;
         }
-
-        private List<JObject> Histories(string subject) => _addIn.Stored("histories").Where(h => (string)h["regarding"] == subject).ToList();
-
-        private static string[] Ids(JObject history) => history["contacts"].Select(c => (string)c["id"]).ToArray();
 
         private static string Unique(string prefix) => prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -71,7 +59,7 @@ namespace ActOutlookAddIn.Tests
 
             QuickAttach(_addIn.Outlook.Session.Inbox, new[] { mail }, "HISTORYATTACHCONTACTTYPE", contactType);
 
-            Assert.Equal(expected.Split(' '), Ids(Histories(subject).Single()));
+            Assert.Equal(expected.Split(' '), AddInFixture.ContactIds(_addIn.HistoriesRegarding(subject).Single()));
         }
 
         [Theory]
@@ -92,18 +80,18 @@ namespace ActOutlookAddIn.Tests
             var created = _addIn.Stored("contacts").Where(c => (string)c["emailAddress"] == address).ToList();
             lock (_addIn.Server.Store)
                 _addIn.Server.Store["contacts"].RemoveAll(c => (string)c["emailAddress"] == address);
-            Assert.Equal(new[] { "c-jo" }, Ids(Histories(known).Single()));
+            Assert.Equal(new[] { "c-jo" }, AddInFixture.ContactIds(_addIn.HistoriesRegarding(known).Single()));
             string summary = $"Histories created:{NL}{NL}\tJo Park ({known}){NL}";
             if (create)
             {
                 Assert.Equal("Nia Quinn", (string)created.Single()["fullName"]);
-                Assert.Equal(new[] { (string)created[0]["id"] }, Ids(Histories(unknown).Single()));
+                Assert.Equal(new[] { (string)created[0]["id"] }, AddInFixture.ContactIds(_addIn.HistoriesRegarding(unknown).Single()));
                 summary += $"\tNia Quinn ({unknown.Substring(0, 15)}...){NL}";
             }
             else
             {
                 Assert.Empty(created);
-                Assert.Empty(Histories(unknown));
+                Assert.Empty(_addIn.HistoriesRegarding(unknown));
                 summary += $"No matching contacts:{NL}{NL}\tNia Quinn ({unknown.Substring(0, 15)}...){NL}";
             }
             // Subjects over 15 characters are cut in the summary.
@@ -118,7 +106,7 @@ namespace ActOutlookAddIn.Tests
 
             QuickAttach(_addIn.Outlook.Session.Inbox, new[] { mail }, "HISTORYATTACHCONTACTTYPE", "All", "HISTORYATTACHADDMYRECORD", "TRUE");
 
-            Assert.Equal(new[] { "c-kim", "c-jo" }, Ids(Histories(subject).Single()));
+            Assert.Equal(new[] { "c-kim", "c-jo" }, AddInFixture.ContactIds(_addIn.HistoriesRegarding(subject).Single()));
         }
 
         [Fact]
@@ -129,7 +117,7 @@ namespace ActOutlookAddIn.Tests
 
             var toasts = QuickAttach(_addIn.Outlook.Session.SentItems, new[] { mail }, "HISTORYATTACHCONTACTTYPE", "From", "HISTORYATTACHADDMYRECORD", "TRUE");
 
-            Assert.Empty(Histories(subject));
+            Assert.Empty(_addIn.HistoriesRegarding(subject));
             Assert.Equal(new[] { ("Attach to Contact", "No history was created: you sent this email, and your preferences exclude your own record.") }, toasts);
         }
 
@@ -141,7 +129,7 @@ namespace ActOutlookAddIn.Tests
 
             var toasts = QuickAttach(_addIn.Outlook.Session.Inbox, new[] { mail }, "HISTORYATTACHCONTACTTYPE", "From", "HISTORYATTACHOPTION", "None");
 
-            Assert.Empty(Histories(subject));
+            Assert.Empty(_addIn.HistoriesRegarding(subject));
             Assert.Equal(new[] { ("Create History", "No history was created: the history type is set to None in your preferences.") }, toasts);
         }
     }
