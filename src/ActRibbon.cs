@@ -396,9 +396,9 @@ namespace ActOutlookAddIn
                         records.RemoveAll(ri => ri.Equals(GetCurrentOutlookUserEmail()));
                     }
 
-                    // If a mail has no one left to attach to, the handler returns at once. Actions
-                    // gathered for earlier mails get no summary notification.
-                    if (records.Count == 0) return; // nothing to add
+                    // A mail with no one left to attach to is skipped, and the loop goes on to the
+                    // next mail.
+                    if (records.Count == 0) continue; // nothing to add
 
                     List<Contact> contacts = new List<Contact>();
                     // Got list of records, now get contacts for them

@@ -99,6 +99,24 @@ namespace ActOutlookAddIn.Tests
         }
 
         [Fact]
+        public void AMailWithNobodyToAttachToIsSkippedAndTheNextOneStillGetsItsHistory()
+        {
+            string nobody = Unique("No CC"), next = Unique("CC Max");
+            var mails = new[]
+            {
+                AddInFixture.Mail("Jo Park", "jo.park@harbor.example.com", nobody, AddInFixture.UserEmail),
+                AddInFixture.Mail("Jo Park", "jo.park@harbor.example.com", next, AddInFixture.UserEmail),
+            };
+            mails[1].CC = "max.reyes@maple.example.com";
+
+            var toasts = QuickAttach(_addIn.Outlook.Session.Inbox, mails, "HISTORYATTACHCONTACTTYPE", "CC");
+
+            Assert.Empty(_addIn.HistoriesRegarding(nobody));
+            Assert.Equal(new[] { "c-max" }, AddInFixture.ContactIds(_addIn.HistoriesRegarding(next).Single()));
+            Assert.Equal(("Attach to Contacts", $"Histories created:{NL}{NL}\tJo Park ({next}){NL}"), toasts.Single());
+        }
+
+        [Fact]
         public void MyOwnRecordIsLeftOutWhereTheOptionSaysSo()
         {
             string subject = Unique("Exclude me");
