@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
@@ -27,6 +28,10 @@ namespace ActOutlookAddIn
                 _addinApiHelper = new AddinAPIHelper();
                 if (_addinApiHelper.IsConfigurationSetup())
                 {
+                    // Office starts add-ins with no context current; PrepareApi keeps this
+                    // scheduler as the UI's.
+                    if (SynchronizationContext.Current == null)
+                        SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
                     Globals.Ribbons.ActRibbon.Enabled = await _addinApiHelper.PrepareApi(TaskScheduler.FromCurrentSynchronizationContext(), Dispatcher.CurrentDispatcher);
                 }
                 _log.EndMethod();

@@ -133,7 +133,16 @@ namespace OutlookHost
 		private static async Task LoadAndSignIn()
 		{
 			s_Runtime = new VstoRuntime(s_App);
-			s_Runtime.Start((f, sp) => new ThisAddIn(f, sp));
+			// Office starts its add-ins with no synchronization context current; the host's goes back afterwards.
+			SynchronizationContext.SetSynchronizationContext(null);
+			try
+			{
+				s_Runtime.Start((f, sp) => new ThisAddIn(f, sp));
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(s_Ui);
+			}
 			s_Ribbon = (ActRibbon)s_Runtime.Ribbons[0];
 			// The add-in catches and logs its errors; the host follows its log file to show them.
 			var logWriter = (StreamWriter)typeof(Logger).GetField("logStream", BindingFlags.NonPublic | BindingFlags.Instance)

@@ -62,10 +62,12 @@ namespace ActOutlookAddIn.Tests
             Outlook.Session.Contacts.Folders.Add("Act! Address Book");
             Outlook.Session.Contacts.Folders.Add("Suppliers");
 
-            // ThisAddIn_Startup takes the scheduler of the current context, as on Outlook's UI thread.
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            // Office starts its add-ins, and calls their events and buttons, with no context current.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             Runtime = new VstoRuntime(Outlook);
             AddIn = Runtime.Start((factory, services) => new ThisAddIn(factory, services));
+            SynchronizationContext.SetSynchronizationContext(context);
             Ribbon = (ActRibbon)Runtime.Ribbons[0];
             Outlook.RaiseMAPILogonComplete();
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using Act.Outlook.WebAPI;
 using Act.Outlook.WebAPI.Repository;
 using ActOutlookAddIn.Services;
@@ -34,6 +35,13 @@ namespace ActOutlookAddIn.Tests
             Assert.Equal(new[] { "Call", "Meeting", "All-Day Event" }, container.Get<IActivityService>().ActivityTypes.Select(t => t.Name));
             Assert.Equal(2, container.Get<IGroupService>().Groups.Count);
             Assert.True(container.Get<IPreferenceService>().Preferences.ContainsKey("ALLOW_EMAIL_ATTACHMENTS"));
+
+            // Started with no context current, as in Office, Startup reaches PrepareApi, which fails
+            // under Mono on WPF's missing Dispatcher.Invoke(Action).
+            var log = (StreamWriter)typeof(Logger).GetField("logStream", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(((LogSupport)container.Get<ILogSupport>()).LogWriter);
+            using (var reader = new StreamReader(new FileStream(((FileStream)log.BaseStream).Name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("ThisAddIn_Startup @ failed: Method not found: void System.Windows.Threading.Dispatcher.Invoke(System.Action),", reader.ReadToEnd());
         }
 
         [Fact]
