@@ -116,6 +116,7 @@ namespace ActOutlookAddIn
             catch (Exception ex)
             {
                 _log.LogError(ex, "SynchronizeNow_Click");
+                this.SynchronizeNow.Enabled = true;
             }
         }
 
@@ -182,9 +183,13 @@ namespace ActOutlookAddIn
                             }));
                         }
                     }
-                });
-                // This logs when the background task is started, not when it finishes. Exceptions
-                // inside the task are not caught by the catch below.
+                }).ContinueWith(t =>
+                {
+                    // An exception inside the task is logged here and reported as a failure.
+                    _log.LogError(t.Exception.GetBaseException(), "CreateContact_Click");
+                    newContact.Dispatcher.BeginInvoke((Action)(() => _notifications.ShowNotification("Create Contact", Resources.ActRibbon_FailContact)));
+                }, TaskContinuationOptions.OnlyOnFaulted);
+                // This logs when the background task is started, not when it finishes.
                 _log.LogDebug("<<CreateContact_Click");
             }
             catch (Exception ex)
@@ -711,15 +716,15 @@ namespace ActOutlookAddIn
                             changeSummaryMessages.Add($"Failed:\t{names}");
                         }
 
-                        // Recording options are reloaded, and "saved" is shown, whenever any
-                        // category came back, even if the only one was FAILED.
+                        // Recording options are reloaded whenever any category came back. "Saved" is
+                        // shown only when nothing failed; otherwise the summary lines are shown.
                         if(changeSummaryMessages.Any())
                         {
                             var prefService = ServiceContainer.Current.Get<IPreferenceService>();
                             prefService.SetRecordingOptions();
                             await chgPreferences.Dispatcher.BeginInvoke((Action)(() =>
                             {
-                                this._notifications.ShowNotification("Save Preferences", Resources.ActRibbon_PrefsSaved);
+                                this._notifications.ShowNotification("Save Preferences", changeSummary.ContainsKey("FAILED") ? string.Join(Environment.NewLine, changeSummaryMessages) : Resources.ActRibbon_PrefsSaved);
                             }));
                         }
                     }

@@ -227,9 +227,7 @@ namespace ActOutlookAddIn
             contactTesting.RunMethods(client);
 
             IUserService userService = container.Get<IUserService>();
-            // This task is never awaited, so user infos may still be loading when this method
-            // returns, and any failure from it is not observed here.
-            var loadResult = userService.LoadUserInfos().ConfigureAwait(false);
+            await userService.LoadUserInfos().ConfigureAwait(false);
 
             IPreferenceService preferenceService = container.Get<IPreferenceService>();
             await preferenceService.LoadPreferences().ConfigureAwait(false);

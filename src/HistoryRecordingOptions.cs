@@ -193,26 +193,26 @@ namespace ActOutlookAddIn
         }
 
         /// <summary>
-        /// MaxValue marks "not yet loaded"; once a date parses it is cached for the process and
-        /// later preference changes are not seen.
+        /// Read afresh on every call, so the date follows the signed-in user and the stored
+        /// preference.
         /// </summary>
-        static DateTime _prefsInitialDate = DateTime.MaxValue;
-
         private static DateTime AsHistoryPrefsInitalDate(string optionKey)
         {
             IPreferenceService prefs = ServiceContainer.Current.Get<IPreferenceService>();
 
             _log.LogDebug($"AsHistoryPrefsInitalDate * {optionKey}");
 
+            // MaxValue marks "never stored".
+            DateTime prefsInitialDate = DateTime.MaxValue;
+
             try
             {
                 // The guard checks AAINITIALSETUPDATE but reads optionKey, so both must be the
                 // same key for the lookup to be meaningful.
-                if (_prefsInitialDate == DateTime.MaxValue && prefs.Preferences.ContainsKey(HistoryRecordingOptions.AAINITIALSETUPDATE))
+                if (prefs.Preferences.ContainsKey(HistoryRecordingOptions.AAINITIALSETUPDATE))
                 {
-                    // A failed parse writes DateTime.MinValue into the cache, which then stops
-                    // further reads because it is no longer MaxValue.
-                    DateTime.TryParse(prefs.Preferences[optionKey].Value.ToString(), out _prefsInitialDate);
+                    // A failed parse gives DateTime.MinValue.
+                    DateTime.TryParse(prefs.Preferences[optionKey].Value.ToString(), out prefsInitialDate);
                 }
             }
             catch (Exception ex)
@@ -222,7 +222,7 @@ namespace ActOutlookAddIn
 
 
             // Returns MaxValue when the preference has never been stored.
-            return _prefsInitialDate;
+            return prefsInitialDate;
         }
 
         private static HistoryRecordingOptions.AppointmentEditCreateOption AsActivityRecordOptions(string optionKey)

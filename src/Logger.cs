@@ -53,9 +53,10 @@ namespace ActOutlookAddIn
                     DirectoryInfo di = Directory.CreateDirectory(myDir);
                 }
                 // One file per Logger instance, named by creation time to the second, so two
-                // loggers made in the same second share a file.
+                // loggers made in the same second share a file: each opens it for appending only
+                // and lets the other write to it.
                 string logFilePath = Path.Combine(myDir, DateTime.Now.ToString("yyyyMMddHHmmss") + ".log");
-                logStream = File.AppendText(logFilePath);
+                logStream = new StreamWriter(new FileStream(logFilePath, FileMode.Append, System.Security.AccessControl.FileSystemRights.AppendData, FileShare.ReadWrite, 4096, FileOptions.None));
             }
         }
         /// <summary>

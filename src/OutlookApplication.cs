@@ -353,8 +353,8 @@ namespace ActOutlookAddIn
 				MailItemData mailItemData = new MailItemData(mailItem);
 				_log.LogDebug($"OutlookApplication_ItemSend: {mailItemData.SentOn} {mailItemData.Subject}, {mailItemData.Originator.EmailAddress}");
 				// The task is not awaited, so sending is never held up. Its exceptions are not
-				// seen by this catch.
-				Task<bool> t = AddSentEmailToHistory(mailItemData);
+				// seen by this catch, so they are logged when the task fails.
+				Task t = AddSentEmailToHistory(mailItemData).ContinueWith(f => _log.LogError(f.Exception.GetBaseException(), nameof(AddSentEmailToHistory)), TaskContinuationOptions.OnlyOnFaulted);
 
 				_log.LogDebug($"<<{nameof(OutlookApplication_ItemSend)}({m_Application.GetHashCode()}, {item.GetHashCode()}");
 			}
@@ -393,7 +393,7 @@ namespace ActOutlookAddIn
 				// Runs on the thread pool so the new-mail event returns at once.
 				Task.Run(() =>
 				{
-					Task<bool> t = AddReceivedEmailToHistory(mailItemData);
+					Task t = AddReceivedEmailToHistory(mailItemData).ContinueWith(f => _log.LogError(f.Exception.GetBaseException(), nameof(AddReceivedEmailToHistory)), TaskContinuationOptions.OnlyOnFaulted);
 				});
 
 				_log.LogDebug($"<<{nameof(OutlookApplication_NewMailEx)}({m_Application.GetHashCode()})");
@@ -447,7 +447,7 @@ namespace ActOutlookAddIn
 						_log.LogDebug("OutlookItems_ItemAdd: AARcvdHistoryType = None");
 						return;
 					}
-					_ = Task.Run(() => AddReceivedEmailToHistory(mailItemData));
+					_ = Task.Run(() => AddReceivedEmailToHistory(mailItemData)).ContinueWith(f => _log.LogError(f.Exception.GetBaseException(), nameof(AddReceivedEmailToHistory)), TaskContinuationOptions.OnlyOnFaulted);
 					return;
 				}
 				else if(item is AppointmentItem appointmentItem)
@@ -655,7 +655,7 @@ namespace ActOutlookAddIn
 				// insert one step across threads.
 				if (EmailEntryIdCache.AddOrGetExisting(mailItemEntryID, Application.GetObjectReference(mailItem, OlReferenceType.olWeak), EmailEntryIdCacheEvictionPolicy) != null)
 				{
-					_log.LogDebug($"MailItemCached * {mailItemEntryID} {mailItem.Subject} {mailItem.HTMLBody.Take(30)} ({mailItem.Size}) already cached");
+					_log.LogDebug($"MailItemCached * {mailItemEntryID} {mailItem.Subject} {new string(mailItem.HTMLBody.Take(30).ToArray())} ({mailItem.Size}) already cached");
 					queued = true;
 				}
 			}

@@ -109,6 +109,7 @@ namespace WebApiServer
                 _listener.Prefixes.Add(new UriBuilder(uri) { Host = other }.Uri.ToString());
             }
             _listener.Start();
+            _stopping = false;
             _thread = new Thread(Listen) { IsBackground = true, Name = "WebApiServer" };
             _thread.Start();
         }

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Act.Outlook.WebAPI;
 using Act.Outlook.WebAPI.Repository;
 using ActOutlookAddIn.Services;
 using Microsoft.Office.Interop.Outlook;
@@ -80,7 +81,6 @@ namespace ActOutlookAddIn.Tests
             client.Configuration.BearerToken = token.Result;
             var helper = typeof(ThisAddIn).GetField("_addinApiHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AddIn);
             ((Task)typeof(AddinAPIHelper).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(helper, null)).Wait();
-            WaitFor(() => ServiceContainer.Current.Get<IUserService>().CurrentUserInfo?.Id != null);
             Ribbon.Enabled = true;
         }
 
@@ -147,6 +147,15 @@ namespace ActOutlookAddIn.Tests
                     preferences.Add(new JObject { ["id"] = Guid.NewGuid().ToString(), ["name"] = name, ["value"] = value });
             }
             Assert.True(ServiceContainer.Current.Get<IPreferenceService>().LoadPreferences().Result);
+        }
+
+        /// <summary>What a logger has written to its file so far; with no logger, the add-in's.</summary>
+        public static string LogText(Logger logger = null)
+        {
+            logger = logger ?? ((LogSupport)ServiceContainer.Current.Get<ILogSupport>()).LogWriter;
+            var log = (StreamWriter)typeof(Logger).GetField("logStream", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logger);
+            using (var reader = new StreamReader(new FileStream(((FileStream)log.BaseStream).Name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         public static string UserKey(string option) => $"USER-1_EMAIL/ACTEMAIL/{option}";

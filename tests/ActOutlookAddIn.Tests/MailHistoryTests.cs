@@ -167,6 +167,24 @@ namespace ActOutlookAddIn.Tests
             Assert.DoesNotContain(_addIn.Stored("histories"), h => (string)h["regarding"] == mail.Subject || DateTimeOffset.Parse((string)h["startTime"]) == received);
         }
 
+        [Fact]
+        public void AReceivedMailWhoseContactLookupFailsIsLogged()
+        {
+            var mail = AddInFixture.Mail("Kim Ames", Kim, "Server down " + Guid.NewGuid(), AddInFixture.UserEmail);
+            _addIn.Outlook.Session.Inbox.AddItem(mail, raiseItemAdd: false);
+            _addIn.Server.Stop();
+            try
+            {
+                _addIn.Outlook.RaiseNewMailEx(mail.EntryID);
+
+                Assert.True(AddInFixture.WaitFor(() => AddInFixture.LogText().Contains("AddReceivedEmailToHistory * WebApiException: 0")));
+            }
+            finally
+            {
+                _addIn.Server.Start(_addIn.Url + "/");
+            }
+        }
+
         #endregion
 
         private static string[] ContactIds(JObject history) =>

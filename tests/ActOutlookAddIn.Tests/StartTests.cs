@@ -1,7 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
+using System.Threading;
 using Act.Outlook.WebAPI;
 using Act.Outlook.WebAPI.Repository;
 using ActOutlookAddIn.Services;
@@ -38,10 +39,20 @@ namespace ActOutlookAddIn.Tests
 
             // Started with no context current, as in Office, Startup reaches PrepareApi, which fails
             // under Mono on WPF's missing Dispatcher.Invoke(Action).
-            var log = (StreamWriter)typeof(Logger).GetField("logStream", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(((LogSupport)container.Get<ILogSupport>()).LogWriter);
-            using (var reader = new StreamReader(new FileStream(((FileStream)log.BaseStream).Name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                Assert.Contains("ThisAddIn_Startup @ failed: Method not found: void System.Windows.Threading.Dispatcher.Invoke(System.Action),", reader.ReadToEnd());
+            Assert.Contains("ThisAddIn_Startup @ failed: Method not found: void System.Windows.Threading.Dispatcher.Invoke(System.Action),", AddInFixture.LogText());
+        }
+
+        [Fact]
+        public void TwoLoggersMadeInTheSameSecondWriteToOneFile()
+        {
+            // Both are made early in one second, so they name the same file.
+            while (DateTime.Now.Millisecond > 500) Thread.Sleep(10);
+            var first = new Logger();
+            var second = new Logger();
+
+            second.WriteDebug(nameof(StartTests), "written by the second logger");
+
+            Assert.Contains("written by the second logger", AddInFixture.LogText(first));
         }
 
         [Fact]
