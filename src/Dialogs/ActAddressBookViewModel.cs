@@ -485,9 +485,9 @@ namespace ActOutlookAddIn.Dialogs
 
 
         /// <summary>
-        /// Values at or above PageCount become PageCount, e.g. PageCount 5 and value 7 give 5. A
-        /// value of 0 leaves the page unchanged. The change event is raised whenever the value
-        /// differs, even if the page stays the same.
+        /// Values at or above PageCount become PageCount, e.g. PageCount 5 and value 7 give 5, but
+        /// never less than page 1. A value of 0 leaves the page unchanged. The change event is
+        /// raised whenever the value differs, even if the page stays the same.
         /// </summary>
         public int CurrentPage
         {
@@ -503,7 +503,7 @@ namespace ActOutlookAddIn.Dialogs
                     else if (value < PageCount)
                         _currentPage = value;
                     else
-                        _currentPage = PageCount;
+                        _currentPage = Math.Max(PageCount, 1);
 
                     
                     OnPropertyChanged(nameof(CurrentPage));
@@ -601,6 +601,7 @@ namespace ActOutlookAddIn.Dialogs
                                             StringComparison.OrdinalIgnoreCase) == 0)
                                         {
                                             found = true;
+                                            System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
                                             break;
                                         }
                                     System.Runtime.InteropServices.Marshal.ReleaseComObject(recipient);
@@ -613,6 +614,7 @@ namespace ActOutlookAddIn.Dialogs
                             }
                         }
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(appt);
+                        _item = null; // released above, as appt
                     }
                 }
             }

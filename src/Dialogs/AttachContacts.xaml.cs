@@ -365,11 +365,11 @@ namespace ActOutlookAddIn.Dialogs
         private void MoveToSelected()
         {
             if (lstChooseFrom.SelectedItems.Count == 0) return;            
-            // Contacts are added in the order they were selected. The source list is left
-            // unchanged.
+            // Contacts are added in the order they were selected, each only once. The source list
+            // is left unchanged.
             foreach(Contact contact in lstChooseFrom.SelectedItems)
             {
-                SelectedContacts.Add(contact);
+                if (!SelectedContacts.Any(c => c.Id == contact.Id)) SelectedContacts.Add(contact);
             }
         }
 

@@ -165,10 +165,12 @@ namespace ActOutlookAddIn.Dialogs
         }
 
         /// <summary>
-        /// Keeps the start date in step when the end date was changed.
+        /// Keeps the start date in step when the end date was moved onto or before it.
         /// </summary>
         private void EndDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
+            // An end on a later day than the start leaves the start where it is.
+            if (endDate.SelectedDate > startDate.SelectedDate) return;
             // Mirrors StartDate_SelectedDateChanged: detached so the start handler is not
             // re-entered.
             startDate.SelectedDateChanged -= new EventHandler<SelectionChangedEventArgs>(StartDate_SelectedDateChanged);
@@ -234,9 +236,9 @@ namespace ActOutlookAddIn.Dialogs
                     strTime = start.ToShortTimeString();
                     ComboBoxItem item = new ComboBoxItem();
                     item.Content = strTime;
-                    // Spaces and colons in the culture-formatted time become underscores, giving
-                    // names such as "startTimeCombo_2_30_PM".
-                    item.Name = cbox.Name + "_" + strTime.Replace(' ', '_').Replace(':', '_');
+                    // Every character of the culture-formatted time that is not a letter or digit
+                    // becomes an underscore, giving names such as "startTimeCombo_2_30_PM".
+                    item.Name = cbox.Name + "_" + new string(strTime.Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
                     cbox.Items.Add(item);
                     start = start.AddMinutes(30);
                 }
@@ -342,8 +344,8 @@ namespace ActOutlookAddIn.Dialogs
         private void EndTimeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // An end at midnight (index 0) puts the start on the previous day at 23:00, index
-            // Count - 2 = 46.
-            if (endTimeCombo.SelectedIndex == 0)
+            // Count - 2 = 46, unless the end is already on a later day than the start.
+            if (endTimeCombo.SelectedIndex == 0 && !(endDate.SelectedDate > startDate.SelectedDate))
             {
                 // Each change below runs with the opposite handler detached, so it does not
                 // cascade back.
@@ -362,11 +364,11 @@ namespace ActOutlookAddIn.Dialogs
             else if (startDate.SelectedDate == endDate.SelectedDate)
             {
                 // On the same day, an end not after the start pulls the start two slots, one hour,
-                // earlier.
+                // earlier, but no earlier than midnight.
                 if (startTimeCombo.SelectedIndex >= endTimeCombo.SelectedIndex)
                 {
                     startTimeCombo.SelectionChanged -= new SelectionChangedEventHandler(StartTimeCombo_SelectionChanged);
-                    startTimeCombo.SelectedIndex = endTimeCombo.SelectedIndex - 2;
+                    startTimeCombo.SelectedIndex = Math.Max(endTimeCombo.SelectedIndex - 2, 0);
                     startTimeCombo.SelectionChanged += new SelectionChangedEventHandler(StartTimeCombo_SelectionChanged);
                 }
             }
@@ -399,9 +401,9 @@ namespace ActOutlookAddIn.Dialogs
             else
             {
                 // A start of 23:00 or 23:30 moves the end to 00:30 on the following day. That day
-                // is counted from the current end date.
+                // is counted from the start date.
                 endDate.SelectedDateChanged -= new EventHandler<SelectionChangedEventArgs>(EndDate_SelectedDateChanged);
-                endDate.SelectedDate = endDate.SelectedDate.Value.AddDays(1);
+                endDate.SelectedDate = startDate.SelectedDate.Value.AddDays(1);
                 endDate.SelectedDateChanged += new EventHandler<SelectionChangedEventArgs>(EndDate_SelectedDateChanged);
 
                 endTimeCombo.SelectionChanged -= new SelectionChangedEventHandler(EndTimeCombo_SelectionChanged);

@@ -29,12 +29,12 @@ namespace ActOutlookAddIn.Dialogs
             bool useValue = (bool)value;
             string targetValue = parameter.ToString();
 
-            // Only a checked button writes back. Enum.Parse throws if the parameter is not a
-            // member of the target enum.
+            // Only a checked button writes back; an unchecked one leaves the source as it is.
+            // Enum.Parse throws if the parameter is not a member of the target enum.
             if (useValue)
                 return Enum.Parse(targetType, targetValue);
 
-            return null;
+            return Binding.DoNothing;
         }
     }
 }

@@ -178,9 +178,9 @@ namespace ActOutlookAddIn.Dialogs
 		private void NewActivity_FormClosed(object sender, FormClosedEventArgs e)
 		{
 			//Return focus to the parent app
-			if (this.Parent != null)
+			if (this._parent is Control parent)
 			{
-			   this.Parent.Focus();
+			   parent.Focus();
 			}
 		}
 

@@ -26,8 +26,8 @@ namespace ActOutlookAddIn.Dialogs
 		}
 
 		/// <summary>
-		/// Starts the integration executable from the install path with "relog". Any failure is
-		/// swallowed, and the window still closes.
+		/// Starts the integration executable from the install path with "relog". A failure is
+		/// shown to the user, and the window still closes.
 		/// </summary>
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
@@ -40,8 +40,9 @@ namespace ActOutlookAddIn.Dialogs
 				Process.Start(startInfo);
 				MessageBox.Show("Outlook will need to be restarted inorder for the Act! addin to be enabled.");
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message);
 			}
 			Close();
 		}

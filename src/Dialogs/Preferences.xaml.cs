@@ -191,20 +191,21 @@ namespace ActOutlookAddIn.Dialogs
                 }
 
                 // Combo boxes are compared by dictionary key against the stored option's ToString
-                // text, so key strings must equal those names. A null selection would throw here.
-                AddChangedPreference(((KeyValuePair<string, string>)this.cmbAASentHistoryType.SelectedItem).Key, HistoryRecordingOptions.AASentHistoryType.ToString(), HistoryRecordingOptions.AASENTHISTORYTYPE);
+                // text, so key strings must equal those names. A combo with no selection records
+                // nothing.
+                AddChangedPreference((this.cmbAASentHistoryType.SelectedItem as KeyValuePair<string, string>?)?.Key, HistoryRecordingOptions.AASentHistoryType.ToString(), HistoryRecordingOptions.AASENTHISTORYTYPE);
                 // IsChecked.Value assumes the checkboxes are never left in the indeterminate
                 // state.
                 AddChangedPreference(this.chkAASentHistoryIsPrivate.IsChecked.Value, HistoryRecordingOptions.AASentHistoryIsPrivate, HistoryRecordingOptions.AASENTHISTORYISPRIVATE);
                 AddChangedPreference(this.chkAASentExcludeMyRecord.IsChecked.Value, HistoryRecordingOptions.AASentExcludeMyRecord, HistoryRecordingOptions.AASENTEXCLUDEMYRECORD);
-                AddChangedPreference(((KeyValuePair<string, string>)this.cmbAARcvdHistoryType.SelectedItem).Key, HistoryRecordingOptions.AARcvdHistoryType.ToString(), HistoryRecordingOptions.AARCVDHISTORYTYPE);
+                AddChangedPreference((this.cmbAARcvdHistoryType.SelectedItem as KeyValuePair<string, string>?)?.Key, HistoryRecordingOptions.AARcvdHistoryType.ToString(), HistoryRecordingOptions.AARCVDHISTORYTYPE);
                 AddChangedPreference(this.chkAARcvdHistoryIsPrivate.IsChecked.Value, HistoryRecordingOptions.AARcvdHistoryIsPrivate, HistoryRecordingOptions.AARCVDHISTORYISPRIVATE);
-                AddChangedPreference(((KeyValuePair<string, string>)this.cmbQAHistoryType.SelectedItem).Key, HistoryRecordingOptions.QAHistoryType.ToString(), HistoryRecordingOptions.QAHISTORYTYPE);
+                AddChangedPreference((this.cmbQAHistoryType.SelectedItem as KeyValuePair<string, string>?)?.Key, HistoryRecordingOptions.QAHistoryType.ToString(), HistoryRecordingOptions.QAHISTORYTYPE);
                 AddChangedPreference(this.chkQAHistoryIsPrivate.IsChecked.Value, HistoryRecordingOptions.QAHistoryIsPrivate, HistoryRecordingOptions.QAHISTORYISPRIVATE);
-                AddChangedPreference(((KeyValuePair<string, string>)this.cmbQAContactsToBeAttached.SelectedItem).Key, HistoryRecordingOptions.QAContactsToBeAttached.ToString(), HistoryRecordingOptions.QACONTACTSTOBEATTACHED);
+                AddChangedPreference((this.cmbQAContactsToBeAttached.SelectedItem as KeyValuePair<string, string>?)?.Key, HistoryRecordingOptions.QAContactsToBeAttached.ToString(), HistoryRecordingOptions.QACONTACTSTOBEATTACHED);
                 AddChangedPreference(this.chkQACreateMissingContacts.IsChecked.Value, HistoryRecordingOptions.QACreateMissingContacts, HistoryRecordingOptions.QACREATEMISSINGCONTACTS);
                 AddChangedPreference(this.chkQAExcludeMyRecordForContacts.IsChecked.Value, HistoryRecordingOptions.QAExcludeMyRecordForContacts, HistoryRecordingOptions.QAEXCLUDEMYRECORDFORCONTACTS);
-                AddChangedPreference(((KeyValuePair<string, string>)this.cmbAcceptedMeeting.SelectedItem).Key, HistoryRecordingOptions.AppointmentEditCreateOptions.ToString(), HistoryRecordingOptions.InvitationCreateActivity);
+                AddChangedPreference((this.cmbAcceptedMeeting.SelectedItem as KeyValuePair<string, string>?)?.Key, HistoryRecordingOptions.AppointmentEditCreateOptions.ToString(), HistoryRecordingOptions.InvitationCreateActivity);
                 _log.LogDebug("<<SetChangedPreferences");
             }
             catch (Exception ex)
@@ -214,12 +215,12 @@ namespace ActOutlookAddIn.Dialogs
         }
 
         /// <summary>
-        /// Equals is called on newValue, so a null new value would throw; the recorded value is
-        /// newValue.ToString().
+        /// A null new value, as from a combo with no selection, records nothing; the recorded value
+        /// is newValue.ToString().
         /// </summary>
         private void AddChangedPreference<T>(T newValue, T oldValue, string preferenceKey)
         {
-            if (!newValue.Equals(oldValue))
+            if (newValue != null && !newValue.Equals(oldValue))
                 this.ChangedPreferences.Add(new KeyValuePair<string, string>(preferenceKey, newValue.ToString()));
         }
     }

@@ -72,6 +72,9 @@ namespace ActOutlookAddIn.Tests
             {
                 var model = ViewModel();
                 model.HideSelectors();
+                // With no pages yet, a page asked for is still page 1.
+                model.CurrentPage = 2;
+                Assert.Equal(1, model.CurrentPage);
                 model.SearchValue = last;
 
                 model.ExecuteSearch(null).Wait();
