@@ -67,7 +67,7 @@ namespace ActOutlookAddIn.Services
         {
             _logSupport.BeginMethod("LoadSelectedCompanyContacts");
             // Using the simple HttpClient since there has been a lot of issues using the generated client code for enum serialization.
-            var client = new System.Net.Http.HttpClient();
+            using var client = new System.Net.Http.HttpClient();
             var authBundle = Crypto.GetAuthBundle();
             if (authBundle != null)
             {
@@ -79,7 +79,7 @@ namespace ActOutlookAddIn.Services
             // The URL base comes from authBundle even though the headers above are added only when
             // it is non-null, so a null bundle ends here with a NullReferenceException.
             string uri = string.Format("{0}/api/companies/{1}/contacts", authBundle.WebAPIUrl, companyId);
-            var response = client.GetAsync(uri).Result;
+            using var response = client.GetAsync(uri).Result;
 
             if (response.IsSuccessStatusCode)
             {
@@ -132,7 +132,7 @@ namespace ActOutlookAddIn.Services
         {
             _logSupport.BeginMethod("LoadSelectedGroupContacts");
             // Using the simple HttpClient since there has been a lot of issues using the generated client code for enum serialization.
-            var client = new System.Net.Http.HttpClient();
+            using var client = new System.Net.Http.HttpClient();
             var authBundle = Crypto.GetAuthBundle();
             if (authBundle != null)
             {
@@ -143,7 +143,7 @@ namespace ActOutlookAddIn.Services
 
             // authBundle is dereferenced here whatever the null check above decided.
             string uri = string.Format("{0}/api/groups/{1}/contacts", authBundle.WebAPIUrl, groupId);
-            var response = client.GetAsync(uri).Result;
+            using var response = client.GetAsync(uri).Result;
 
             if (response.IsSuccessStatusCode)
             {

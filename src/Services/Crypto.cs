@@ -29,7 +29,7 @@ namespace ActOutlookAddIn.Services
         {
             dynamic auth = new ExpandoObject();
 
-            var rk = Registry.CurrentUser.OpenSubKey("Software\\ACT\\APFWOutlookAddressBooks\\1");
+            using var rk = Registry.CurrentUser.OpenSubKey("Software\\ACT\\APFWOutlookAddressBooks\\1");
             if (rk is null)
             {
                 return auth;

@@ -47,11 +47,12 @@ namespace ActOutlookAddIn.Services
 
         private void _unableToShow_Closed(object sender, EventArgs e)
         {
-            // Unhook the handler before disposing, then clear the field so a later call starts
-            // fresh.
-            this._unableToShow.Closed -= this._unableToShow_Closed;
-            this._unableToShow.Dispose();
-            this._unableToShow = null;
+            // Unhook the handler from the form that closed before disposing it, then clear the
+            // field if it still holds that form, so a later call starts fresh.
+            var form = (FailedToConnectMessageForm)sender;
+            form.Closed -= this._unableToShow_Closed;
+            form.Dispose();
+            if (this._unableToShow == form) this._unableToShow = null;
         }
     }
 }

@@ -166,7 +166,7 @@ namespace ActOutlookAddIn.Services
                         {
                             _logSupport.LogDebug(string.Format("preferencesResponse.StatusCode {0} - Id {1}", response.StatusCode, response.Result.Id));
                             this.AddToChangeSummary(ref changeSummary, "EDITED", chgPreference);
-                            Preferences[locPreference.Name] = locPreference;
+                            Preferences[chgPreference.Key] = locPreference;
                         }
                         else
                         {
@@ -205,6 +205,9 @@ namespace ActOutlookAddIn.Services
             } catch (Exception ex)
             {
                 _logSupport.LogError(ex, nameof(SetPreferences));
+                // The preferences not yet handled when the request failed count as FAILED.
+                foreach (var notHandled in setPreferences.Where(p => !changeSummary.Values.Any(l => l.Contains(p))).ToList())
+                    this.AddToChangeSummary(ref changeSummary, "FAILED", notHandled);
             }
             _logSupport.EndMethod(nameof(SetPreferences));
             return changeSummary;
