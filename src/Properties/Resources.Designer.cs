@@ -985,9 +985,9 @@ namespace ActOutlookAddIn.Properties {
             }
         }
         
-        internal static string Preferencs_DateTimeSubjectMessage {
+        internal static string Preferences_DateTimeSubjectMessage {
             get {
-                return ResourceManager.GetString("Preferencs_DateTimeSubjectMessage", resourceCulture);
+                return ResourceManager.GetString("Preferences_DateTimeSubjectMessage", resourceCulture);
             }
         }
         

@@ -30,7 +30,7 @@ namespace ActOutlookAddIn.Services
         #region MEMBER VARIABLES
 
         private ILogSupport _logSupport;
-        private IApiClient _aplClient = null;
+        private IApiClient _apiClient = null;
         private IAttachmentsClient _attachmentsClient = null;
 
         private IPreferenceService _preferenceService;
@@ -61,7 +61,7 @@ namespace ActOutlookAddIn.Services
         public ActivityService(IApiClient client, IAttachmentsClient attachments, IPreferenceService preferenceService, ILogSupport logSupport)
         {
             _logSupport = logSupport;
-            _aplClient = client;
+            _apiClient = client;
             _attachmentsClient = attachments;
             _preferenceService = preferenceService;
         }
@@ -106,7 +106,7 @@ namespace ActOutlookAddIn.Services
                         // sentdate may be unitialized for emails where 'Send for review' option is selected
                         if (mailItemData.SentOn == DateTime.MinValue || mailItemData.SentOn.Year == 4501)
                         {
-                            historyDateTime = (DateTimeOffset)DateTime.Now;
+                            historyDateTime = DateTime.Now;
                         }
                         else
                         {
@@ -162,7 +162,7 @@ namespace ActOutlookAddIn.Services
                 }
 
                 _logSupport.LogDebug("HistoryPostAsync(history)");
-                ApiResponse<History> historyResponse = await _aplClient.HistoryPostAsync(history).ConfigureAwait(false);
+                ApiResponse<History> historyResponse = await _apiClient.HistoryPostAsync(history).ConfigureAwait(false);
 
                 _logSupport.LogDebug($"historyResponse.StatusCode {historyResponse.StatusCode} - Id {historyResponse.Result.Id}");
 
@@ -210,8 +210,7 @@ namespace ActOutlookAddIn.Services
             // Contacts are flattened to id and full name so both entry points share one posting
             // path.
             List<EmbeddedContact> embContacts = contacts.Select(ab => new EmbeddedContact() { Id = ab.Id, DisplayName = ab.FullName }).ToList();
-            string s = await AddContactHistory(embContacts, mailItemData, historyEmailRecordingOption, isPrivate);
-            return s;
+            return await AddContactHistory(embContacts, mailItemData, historyEmailRecordingOption, isPrivate);
         }
 
         /// <summary>
@@ -229,15 +228,15 @@ namespace ActOutlookAddIn.Services
                 _logSupport.LogDebug(string.Format("{0} {1} {2} {3} {4}", activityOccurrence.ActivityTypeName, activityOccurrence.Location, activityOccurrence.Subject, activityOccurrence.StartTime, activityOccurrence.EndTime));
 
                 _logSupport.LogDebug("ContactPostAsync(contact)");
-                ApiResponse<ActivityOccurrence> contactResponse = await _aplClient.ActivitiesPostAsync(activityOccurrence).ConfigureAwait(false);
+                ApiResponse<ActivityOccurrence> activityResponse = await _apiClient.ActivitiesPostAsync(activityOccurrence).ConfigureAwait(false);
 
-                _logSupport.LogDebug($"contactResponse.StatusCode {contactResponse.StatusCode} - Id {contactResponse.Result.Id}");
+                _logSupport.LogDebug($"activityResponse.StatusCode {activityResponse.StatusCode} - Id {activityResponse.Result.Id}");
 
-                activityOccurrenceId = contactResponse.Result.Id;
+                activityOccurrenceId = activityResponse.Result.Id;
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(AddActivityOccurrence)}");
+                _logSupport.LogError(ex, nameof(AddActivityOccurrence));
             }
             _logSupport.EndMethod("AddActivityOccurrence");
 
@@ -259,15 +258,15 @@ namespace ActOutlookAddIn.Services
                 _logSupport.LogDebug(string.Format("{0} {1} {2} {3} {4}", activityOccurrence.ActivityTypeName, activityOccurrence.Location, activityOccurrence.Subject, activityOccurrence.StartTime, activityOccurrence.EndTime));
 
                 _logSupport.LogDebug("ContactPostAsync(contact)");
-                ApiResponse<ActivityOccurrence> contactResponse = await _aplClient.ActivitiesPutAsync(activityOccurrence.Id, activityOccurrence).ConfigureAwait(false);
+                ApiResponse<ActivityOccurrence> activityResponse = await _apiClient.ActivitiesPutAsync(activityOccurrence.Id, activityOccurrence).ConfigureAwait(false);
 
-                _logSupport.LogDebug($"contactResponse.StatusCode {contactResponse.StatusCode} - Id {contactResponse.Result.Id}");
+                _logSupport.LogDebug($"activityResponse.StatusCode {activityResponse.StatusCode} - Id {activityResponse.Result.Id}");
 
-                activityOccurrenceId = contactResponse.Result.Id;
+                activityOccurrenceId = activityResponse.Result.Id;
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(UpdateActivityOccurrence)}");
+                _logSupport.LogError(ex, nameof(UpdateActivityOccurrence));
             }
             _logSupport.EndMethod("UpdateActivityOccurrence");
 
@@ -285,14 +284,14 @@ namespace ActOutlookAddIn.Services
             var subjectContent = string.Empty;
             var globalID = string.Empty;
             var emailAddressFromAttacher = new List<string>();
-            DateTime start_Date_Time = DateTime.Now;
+            DateTime startDateTime = DateTime.Now;
 
             AppointmentItem item = null;
             if (outlookItem is AppointmentItem)
             {
                 item = outlookItem as AppointmentItem;
                 globalID = item.GlobalAppointmentID;
-                start_Date_Time = item.Start;
+                startDateTime = item.Start;
 
                 if (item.Recipients.Count > 0)
                 {
@@ -356,30 +355,29 @@ namespace ActOutlookAddIn.Services
                 List<Contact> addrMatches = contactService.GetContactsFromEmail(emailAddressFromAttacher, contactService.EmailFields().Result).Result;
 
                 _logSupport.LogDebug($"{nameof(CreateActivity)}_Click * Creating an Activity");
-                ActOutlookAddIn.Dialogs.CreateActivity Activity = new ActOutlookAddIn.Dialogs.CreateActivity(ActivityTypes, subjectContent, bodyContent, addrMatches, item);
+                ActOutlookAddIn.Dialogs.CreateActivity activityDialog = new ActOutlookAddIn.Dialogs.CreateActivity(ActivityTypes, subjectContent, bodyContent, addrMatches, item);
 
                 // Let the user customize the activity
                 if (choice == HistoryRecordingOptions.AppointmentEditCreateOption.EditAndCreate)
                 {
                     // Only an explicit OK fills in the occurrence; a cancel or close returns with
                     // nothing saved.
-                    bool? result = false;
-                    result = Activity.ShowDialog(true);
+                    bool? result = activityDialog.ShowDialog(true);
                     if (result == true)
                     {
-                        actOccur.ActivityTypeId = Activity.ChosenActivityType?.Id;
-                        actOccur.ActivityTypeName = Activity.ChosenActivityType?.Name;
-                        actOccur.Contacts = Activity.ActivityFamily;
-                        actOccur.Details = Activity.Details;
+                        actOccur.ActivityTypeId = activityDialog.ChosenActivityType?.Id;
+                        actOccur.ActivityTypeName = activityDialog.ChosenActivityType?.Name;
+                        actOccur.Contacts = activityDialog.ActivityFamily;
+                        actOccur.Details = activityDialog.Details;
 
-                        actOccur.EndTime = Activity.EndDateTime;
-                        actOccur.IsAlarmed = Activity.AlarmMinutes != 0;
-                        actOccur.IsPrivate = Activity.Private;
-                        actOccur.IsTimeless = Activity.allDayCheck.IsChecked;
-                        actOccur.LeadMinutes = Activity.AlarmMinutes;
-                        actOccur.Location = Activity.Location;
-                        actOccur.StartTime = Activity.StartDateTime;
-                        actOccur.Subject = Activity.Regarding;
+                        actOccur.EndTime = activityDialog.EndDateTime;
+                        actOccur.IsAlarmed = activityDialog.AlarmMinutes != 0;
+                        actOccur.IsPrivate = activityDialog.Private;
+                        actOccur.IsTimeless = activityDialog.allDayCheck.IsChecked;
+                        actOccur.LeadMinutes = activityDialog.AlarmMinutes;
+                        actOccur.Location = activityDialog.Location;
+                        actOccur.StartTime = activityDialog.StartDateTime;
+                        actOccur.Subject = activityDialog.Regarding;
                     }
                     else
                     {
@@ -466,7 +464,7 @@ namespace ActOutlookAddIn.Services
         {
             try
             {
-                ApiResponse<ActivityOccurrence[]> response = _aplClient.ActivityGetByGlobalIdAsync(globalId).Result;
+                ApiResponse<ActivityOccurrence[]> response = _apiClient.ActivityGetByGlobalIdAsync(globalId).Result;
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     // An OK status is taken to mean at least one match, and only the first one is
@@ -476,7 +474,7 @@ namespace ActOutlookAddIn.Services
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(GetActivityByExternalId)}");
+                _logSupport.LogError(ex, nameof(GetActivityByExternalId));
             }
             return null;
         }
@@ -491,7 +489,7 @@ namespace ActOutlookAddIn.Services
             _logSupport.BeginMethod("LoadHistoryType2s");
             try
             {
-                ApiResponse<ICollection<HistoryType2>> response = await _aplClient.HistoryTypesGetAsync().ConfigureAwait(false);
+                ApiResponse<ICollection<HistoryType2>> response = await _apiClient.HistoryTypesGetAsync().ConfigureAwait(false);
                 foreach (HistoryType2 type in response.Result)
                 {
                     // Keys are the trimmed upper-case name, so names that differ only in case or
@@ -508,9 +506,9 @@ namespace ActOutlookAddIn.Services
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(LoadHistoryType2s)}");
+                _logSupport.LogError(ex, nameof(LoadHistoryType2s));
             }
-            _logSupport.EndMethod($"{nameof(LoadHistoryType2s)}");
+            _logSupport.EndMethod(nameof(LoadHistoryType2s));
             return success;
         }
 
@@ -524,7 +522,7 @@ namespace ActOutlookAddIn.Services
             _logSupport.BeginMethod("LoadActivityTypes");
             try
             {
-                ApiResponse<ICollection<ActivityType>> response = await _aplClient.ActivityTypesGetAsync().ConfigureAwait(false);
+                ApiResponse<ICollection<ActivityType>> response = await _apiClient.ActivityTypesGetAsync().ConfigureAwait(false);
                 // The whole list is replaced on success. On failure the previous list, empty at
                 // start, is kept.
                 ActivityTypes = response.Result.ToList();
@@ -532,7 +530,7 @@ namespace ActOutlookAddIn.Services
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(LoadActivityTypes)}");
+                _logSupport.LogError(ex, nameof(LoadActivityTypes));
             }
             _logSupport.EndMethod("LoadActivityTypes");
             return success;

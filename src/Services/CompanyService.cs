@@ -54,9 +54,9 @@ namespace ActOutlookAddIn.Services
             }
             catch (Exception ex)
             {
-                _logSupport.LogError(ex, $"{nameof(LoadCompanies)}");
+                _logSupport.LogError(ex, nameof(LoadCompanies));
             }
-            _logSupport.EndMethod($"{nameof(LoadCompanies)}");
+            _logSupport.EndMethod(nameof(LoadCompanies));
 
             return success;
 

@@ -90,8 +90,8 @@ namespace ActOutlookAddIn.Services
                     var responseValue = response.Content.ReadAsStringAsync();
 
                     var contactCollection = JsonConvert.DeserializeObject<ICollection<Contact>>(responseValue.Result, settings);
-                    var groupContacts = new ApiResponse<ICollection<Contact>>(response, contactCollection);
-                    foreach (var item in groupContacts.Result)
+                    var companyContacts = new ApiResponse<ICollection<Contact>>(response, contactCollection);
+                    foreach (var item in companyContacts.Result)
                         yield return item;
                 }
             }
@@ -195,9 +195,9 @@ namespace ActOutlookAddIn.Services
         /// or the optional list of email fields.
         /// </summary>
         /// <param name="emailAddress"></param>
-        /// <param name="addtionalEmailAddresses"></param>
+        /// <param name="additionalSearchFields"></param>
         /// <returns></returns>
-        public async Task<List<Contact>> GetContactFromEmail(string emailAddress, List<string> addtionalEmailAddresses)
+        public async Task<List<Contact>> GetContactFromEmail(string emailAddress, List<string> additionalSearchFields)
         {
 
             Act.Outlook.WebAPI.QueryOptions options = new Act.Outlook.WebAPI.QueryOptions();
@@ -206,14 +206,14 @@ namespace ActOutlookAddIn.Services
 
             // With no extra fields only emailaddress is searched; when fields are given,
             // emailaddress is searched only if it appears in that list.
-            if (addtionalEmailAddresses == null || addtionalEmailAddresses.Count == 0)
+            if (additionalSearchFields == null || additionalSearchFields.Count == 0)
             {
                 options.Filter = string.Format("tolower(emailaddress) eq '{0}'", filterValue);
             }
             else
             {
-                _logSupport.LogDebug(string.Format("Multiple Email fields searched = {0}", string.Join(",", addtionalEmailAddresses)));
-                foreach (string field in addtionalEmailAddresses)
+                _logSupport.LogDebug(string.Format("Multiple Email fields searched = {0}", string.Join(",", additionalSearchFields)));
+                foreach (string field in additionalSearchFields)
                 {
                     // Field names go into the filter unescaped, so they must be valid field names
                     // exactly as the API expects them.
@@ -237,11 +237,11 @@ namespace ActOutlookAddIn.Services
         /// Runs one query per address in sequence; a contact matching several addresses is added
         /// once for each, so the result can hold duplicates. Never returns null.
         /// </summary>
-        public async Task<List<Contact>> GetContactsFromEmail(List<string> contactEmails, List<string> additionalEmailAddresses)
+        public async Task<List<Contact>> GetContactsFromEmail(List<string> contactEmails, List<string> additionalSearchFields)
         {
             List<Contact> contacts = new List<Contact>();
             foreach (var email in contactEmails) {
-                var searchedContacts = await GetContactFromEmail(email, additionalEmailAddresses);
+                var searchedContacts = await GetContactFromEmail(email, additionalSearchFields);
                 if (searchedContacts != null && searchedContacts.Count > 0 ) contacts.AddRange(searchedContacts);
             }
             return contacts;

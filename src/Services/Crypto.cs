@@ -14,10 +14,9 @@ namespace ActOutlookAddIn.Services
         // Decrypts the user's stored password
         internal static string Decrypt(string inPassword)
         {
-            var spDB = new Security();
-            DebugHelper.InitDebugSession(ref spDB);
-            var tempPwd = spDB.Decrypt(inPassword);
-            return tempPwd;
+            var security = new Security();
+            DebugHelper.InitDebugSession(ref security);
+            return security.Decrypt(inPassword);
         }
 
         /// <summary>

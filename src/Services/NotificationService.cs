@@ -12,7 +12,7 @@ namespace ActOutlookAddIn.Services
     public class NotificationService : INotificationService
     {
         private readonly Dictionary<string, Form> _notifications = new Dictionary<string, Form>();
-        private FailedToConnectMessageForm _unableToShow;
+        private FailedToConnectMessageForm _unableToConnectForm;
 
         public void ShowNotification(string title, string message)
         {
@@ -40,19 +40,19 @@ namespace ActOutlookAddIn.Services
 
         public void ShowUnableToConnectNotification()
         {
-            this._unableToShow = new FailedToConnectMessageForm();
-            this._unableToShow.Closed += this._unableToShow_Closed;
-            this._unableToShow.Show();
+            this._unableToConnectForm = new FailedToConnectMessageForm();
+            this._unableToConnectForm.Closed += this._unableToConnectForm_Closed;
+            this._unableToConnectForm.Show();
         }
 
-        private void _unableToShow_Closed(object sender, EventArgs e)
+        private void _unableToConnectForm_Closed(object sender, EventArgs e)
         {
             // Unhook the handler from the form that closed before disposing it, then clear the
             // field if it still holds that form, so a later call starts fresh.
             var form = (FailedToConnectMessageForm)sender;
-            form.Closed -= this._unableToShow_Closed;
+            form.Closed -= this._unableToConnectForm_Closed;
             form.Dispose();
-            if (this._unableToShow == form) this._unableToShow = null;
+            if (this._unableToConnectForm == form) this._unableToConnectForm = null;
         }
     }
 }

@@ -97,7 +97,7 @@ namespace ActOutlookAddIn.Services
                        {
                            { HistoryRecordingOptions.HistoryEmailRecordingOption.None.ToString(), Resources.Preferences_None },
                            { HistoryRecordingOptions.HistoryEmailRecordingOption.DateTimeSubject.ToString(), Resources.Preferences_DateTimeSubject },
-                           { HistoryRecordingOptions.HistoryEmailRecordingOption.DateTimeSubjectMessage.ToString(), Resources.Preferencs_DateTimeSubjectMessage },
+                           { HistoryRecordingOptions.HistoryEmailRecordingOption.DateTimeSubjectMessage.ToString(), Resources.Preferences_DateTimeSubjectMessage },
                            { HistoryRecordingOptions.HistoryEmailRecordingOption.EmailAsAttachment.ToString(), Resources.Preferences_EmailAsAttachment }
                        };
         }
@@ -149,7 +149,7 @@ namespace ActOutlookAddIn.Services
                 foreach (var chgPreference in setPreferences)
                 {
                     // Is the preference saved in the database for the current user?
-                    Preference locPreference = new Preference();
+                    Preference locPreference;
                     ApiResponse<Preference> response;
                     // The lookup uses the caller's key exactly as given, while loaded keys are
                     // upper-cased and trimmed. A key in another case, or with spaces, is not found
@@ -214,22 +214,22 @@ namespace ActOutlookAddIn.Services
         }
 
         /// <summary>
-        /// Appends cP under category c, creating the list on first use. Within each list, pairs
-        /// keep the order they were handled in.
+        /// Appends changedPreference under category, creating the list on first use. Within each
+        /// list, pairs keep the order they were handled in.
         /// </summary>
-        private void AddToChangeSummary(ref Dictionary<string, List<KeyValuePair<string, string>>> cS, string c, KeyValuePair<string, string> cP)
+        private void AddToChangeSummary(ref Dictionary<string, List<KeyValuePair<string, string>>> changeSummary, string category, KeyValuePair<string, string> changedPreference)
         {
             _logSupport.BeginMethod(nameof(AddToChangeSummary));
-            _logSupport.LogDebug($"category {c} preference {cP.Key}/{cP.Value}");
-            if (cS.TryGetValue(c, out var preferences)) // does this category exist?
+            _logSupport.LogDebug($"category {category} preference {changedPreference.Key}/{changedPreference.Value}");
+            if (changeSummary.TryGetValue(category, out var preferences)) // does this category exist?
             {
-                _logSupport.LogDebug($"category {c} exists adding preference {cP.Key}/{cP.Value} to list");
-                preferences.Add(cP);
+                _logSupport.LogDebug($"category {category} exists adding preference {changedPreference.Key}/{changedPreference.Value} to list");
+                preferences.Add(changedPreference);
             }
             else
             {
-                _logSupport.LogDebug($"adding category {c} and creating list with preference {cP.Key}/{cP.Value}");
-                cS.Add(c, new List<KeyValuePair<string, string>> { cP });
+                _logSupport.LogDebug($"adding category {category} and creating list with preference {changedPreference.Key}/{changedPreference.Value}");
+                changeSummary.Add(category, new List<KeyValuePair<string, string>> { changedPreference });
             }
         }
     }
