@@ -180,7 +180,7 @@ namespace ActOutlookAddIn
             this.btnAddressBook.Label = "Address Book";
             this.btnAddressBook.Name = "btnAddressBook";
             this.btnAddressBook.ShowImage = true;
-            this.btnAddressBook.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.button1_Click);
+            this.btnAddressBook.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnAddressBook_Click);
             // 
             // ActRibbon
             // 

@@ -108,8 +108,8 @@ namespace ActOutlookAddIn
             {
                 _log.BeginMethod("SynchronizeNow_Click");
                 this.SynchronizeNow.Enabled = false;
-                AddinISPAHelper eoHelper = new AddinISPAHelper(AddinISPAHelper.ServiceProviderType.Windows);
-                eoHelper.StartSync(AddinISPAHelper.SyncRequestType.Outlook);
+                AddinISPAHelper ispaHelper = new AddinISPAHelper(AddinISPAHelper.ServiceProviderType.Windows);
+                ispaHelper.StartSync(AddinISPAHelper.SyncRequestType.Outlook);
                 this.SynchronizeNow.Enabled = true;
                 _log.EndMethod("SynchronizeNow_Click");
             }
@@ -237,14 +237,14 @@ namespace ActOutlookAddIn
                         var displayWindow = new ActAddressBook(model);
                         // Display the control and wait for response
 
-                        var result = displayWindow.ShowDialog();
+                        displayWindow.ShowDialog();
 
                         // Nothing is attached if the address book was cancelled or closed with no
                         // contacts chosen.
                         if (model.Selected == null || model.Selected.Count == 0 || displayWindow._Cancelled) return;
 
                         // Convert the selected contacts to EmbeddedContact
-                        var contacts = model.Selected.Select(cho => new EmbeddedContact { DisplayName = cho.FullName, Id = cho.Id }).ToList();
+                        var contacts = model.Selected.Select(contact => new EmbeddedContact { DisplayName = contact.FullName, Id = contact.Id }).ToList();
 
                         var historyIds = new List<string>();
 
@@ -274,7 +274,7 @@ namespace ActOutlookAddIn
                         messageBuilder.AppendLine(historyIds.Count.ToString() + " " + Resources.ActRibbon_HistoryCreated);
 
                         // Add the names of the top ten contacts to message
-                        foreach (var d in contacts.Take(10).Select(tuple => tuple.DisplayName))
+                        foreach (var d in contacts.Take(10).Select(contact => contact.DisplayName))
                         {
                             messageBuilder.AppendLine(d);
                         }
@@ -524,7 +524,7 @@ namespace ActOutlookAddIn
                 {
                     // DateTime.MaxValue marks that first-time preference setup has not been done
                     // yet.
-                    if (HistoryRecordingOptions.InitialPrefSetupdate == DateTime.MaxValue)
+                    if (HistoryRecordingOptions.InitialPrefSetupDate == DateTime.MaxValue)
                     {
                         System.Windows.Forms.MessageBox.Show(Resources.MsgSetupPrefs, Resources.MsgTitle, System.Windows.Forms.MessageBoxButtons.OK);
 
@@ -750,7 +750,7 @@ namespace ActOutlookAddIn
         /// Opens the address book. With no inline reply open, the recipient selectors are hidden,
         /// so the book is browse-only.
         /// </summary>
-        private void button1_Click(object sender, RibbonControlEventArgs e)
+        private void btnAddressBook_Click(object sender, RibbonControlEventArgs e)
         {
             var explorer = ActiveExplorer;
             var inlineResponse = explorer.ActiveInlineResponse as Outlook.MailItem;
@@ -764,7 +764,7 @@ namespace ActOutlookAddIn
             // Display the control and wait for response
 
             var displayWindow = new ActAddressBook(model);
-            var result = displayWindow.ShowDialog();
+            displayWindow.ShowDialog();
         }
     }
 }

@@ -188,8 +188,8 @@ namespace ActOutlookAddIn
                 {
                     // If the registry value is missing, Path.Combine throws on null, and the catch
                     // below logs it.
-                    string hPath = AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Windows);
-                    string exeFullPath = Path.Combine(hPath, "Act!.integration.exe");
+                    string installPath = AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Windows);
+                    string exeFullPath = Path.Combine(installPath, "Act!.integration.exe");
 
                     ProcessStartInfo actIntegratorProcessInfo = new ProcessStartInfo()
                     {

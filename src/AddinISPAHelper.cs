@@ -84,7 +84,7 @@ namespace ActOutlookAddIn
             {
                 _log.LogDebug(">>StartSync");
 
-                string syncTargetICalendars = "Unknown";
+                string syncTarget = "Unknown";
                 uint syncCommandVal = RELOAD_SETTINGS;
                 string syncCommandText = nameof(RELOAD_SETTINGS);
                 string syncStatusText = string.Empty;
@@ -92,11 +92,11 @@ namespace ActOutlookAddIn
                 switch (syncRequestType)
                 {
                     // Any other request type keeps RELOAD_SETTINGS.
-                    case SyncRequestType.Outlook: { syncTargetICalendars = "Outlook"; syncCommandVal = OUTLOOK_SYNC; syncCommandText = nameof(OUTLOOK_SYNC); break; }
-                    case SyncRequestType.Google: { syncTargetICalendars = "Google"; syncCommandVal = GOOGLE_SYNC; syncCommandText = nameof(GOOGLE_SYNC); break; }
+                    case SyncRequestType.Outlook: { syncTarget = "Outlook"; syncCommandVal = OUTLOOK_SYNC; syncCommandText = nameof(OUTLOOK_SYNC); break; }
+                    case SyncRequestType.Google: { syncTarget = "Google"; syncCommandVal = GOOGLE_SYNC; syncCommandText = nameof(GOOGLE_SYNC); break; }
                 }
 
-                _log.LogDebug($"StartSync * syncTarget {syncTargetICalendars} command {syncCommandText} ({syncCommandVal})");
+                _log.LogDebug($"StartSync * syncTarget {syncTarget} command {syncCommandText} ({syncCommandVal})");
 
                 // if sync is currently running, window handle will be present
                 _windowHandle = FindWindow("ActISPADlg", null);
@@ -111,7 +111,7 @@ namespace ActOutlookAddIn
                     if (_windowHandle == 0 && !LaunchSync(syncRequestType))
                     {
                         _log.LogDebug("StartSync * tried to launch sync");
-                        syncStatusText = $"Failed launching external contacts/calendar sync ({syncTargetICalendars})";
+                        syncStatusText = $"Failed launching external contacts/calendar sync ({syncTarget})";
                     }
 
                     if (_windowHandle != 0)
@@ -122,7 +122,7 @@ namespace ActOutlookAddIn
                         int r = PostMessage((IntPtr)_windowHandle, WM_ISPA_MSG, (IntPtr)syncCommandVal, (IntPtr)ACT_VERSION);
                         _log.LogDebug($"StartSync * command result {r}");
 
-                        syncStatusText = $"Sent sync command {syncCommandText} to {syncTargetICalendars}";
+                        syncStatusText = $"Sent sync command {syncCommandText} to {syncTarget}";
                     }
                 }
                 else

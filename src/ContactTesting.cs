@@ -33,11 +33,10 @@ namespace ActOutlookAddIn
                  {
                      _logger.LogDebug($"LoadTestContacts (l = {l})");
                      // split csv
-                     var line = l;
                      // Empty fields are dropped, so a blank column shifts later values into
                      // earlier positions. A line with fewer than three fields throws, and that
                      // stops the whole file.
-                     var items = line.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                     var items = l.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
                      var contact = new Contact
                      {
@@ -83,8 +82,7 @@ namespace ActOutlookAddIn
                 {
                     _logger.LogDebug($"LoadTestPreferences (l = {l})");
                     // split csv
-                    var line = l;
-                    var items = line.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    var items = l.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
                     var preference = new Preference
                     {
@@ -134,8 +132,7 @@ namespace ActOutlookAddIn
                 {
                     _logger.LogDebug($"DeleteTestContacts (l = {l})");
                     // split csv
-                    var line = l;
-                    var items = line.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    var items = l.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
                     string contactId = items[0];
                     return contactId;
@@ -175,8 +172,7 @@ namespace ActOutlookAddIn
                 {
                     _logger.LogDebug($"EditTestContacts (l = {l})");
                     // split csv
-                    var line = l;
-                    var items = line.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    var items = l.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
                     // The line needs at least five non-empty fields in the order id, first, last,
                     // company, email.
@@ -199,7 +195,7 @@ namespace ActOutlookAddIn
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         _logger.LogDebug($"Edited contact: {c}");
-                        return response.Result as Contact;
+                        return response.Result;
                     }
                     else
                     {

@@ -59,11 +59,11 @@ namespace ActOutlookAddIn
         /// <summary>
         /// Admin keys carry no user prefix because they apply to every user.
         /// </summary>
-        public static string ADMINALLOWATTACHHISTORYUSERS => $"ALLOW_USER_EMAIL_ATTACHMENTS";
+        public static string ADMINALLOWATTACHHISTORYUSERS => "ALLOW_USER_EMAIL_ATTACHMENTS";
 
 
         ///Bug#8547 Outlook History Admin Settings Changes
-        public static string ADMINALLOWEMAILATTACH => $"ALLOW_EMAIL_ATTACHMENTS";
+        public static string ADMINALLOWEMAILATTACH => "ALLOW_EMAIL_ATTACHMENTS";
 
         public static string AASENTEXCLUDEMYRECORD => $"{HistoryRecordingOptions.CurrentUserId}_EMAIL/ACTEMAIL/HISTORYSENDEXCLUDEMYRECORD";
 
@@ -93,8 +93,8 @@ namespace ActOutlookAddIn
         public static string InvitationCreateActivity => $"{HistoryRecordingOptions.CurrentUserId}_EMAIL/ACTEMAIL/INVITATIONCREATEACTIVITY";
 
         /// <summary>
-        /// Falls back to EditAndCreate when the preference is missing, since the default string "1"
-        /// parses to AutoCreate only when nothing is stored.
+        /// Gives AutoCreate when the preference is missing, since the default string "1" parses to
+        /// it; a stored value that does not parse gives None.
         /// </summary>
         public static HistoryRecordingOptions.AppointmentEditCreateOption AppointmentEditCreateOptions
         {
@@ -144,11 +144,11 @@ namespace ActOutlookAddIn
             }
         }
 
-        public static DateTime InitialPrefSetupdate
+        public static DateTime InitialPrefSetupDate
         {
             get
             {
-                return HistoryRecordingOptions.AsHistoryPrefsInitalDate(HistoryRecordingOptions.AAINITIALSETUPDATE);
+                return HistoryRecordingOptions.AsHistoryPrefsInitialDate(HistoryRecordingOptions.AAINITIALSETUPDATE);
             }
         }
 
@@ -196,11 +196,11 @@ namespace ActOutlookAddIn
         /// Read afresh on every call, so the date follows the signed-in user and the stored
         /// preference.
         /// </summary>
-        private static DateTime AsHistoryPrefsInitalDate(string optionKey)
+        private static DateTime AsHistoryPrefsInitialDate(string optionKey)
         {
             IPreferenceService prefs = ServiceContainer.Current.Get<IPreferenceService>();
 
-            _log.LogDebug($"AsHistoryPrefsInitalDate * {optionKey}");
+            _log.LogDebug($"AsHistoryPrefsInitialDate * {optionKey}");
 
             // MaxValue marks "never stored".
             DateTime prefsInitialDate = DateTime.MaxValue;
@@ -217,7 +217,7 @@ namespace ActOutlookAddIn
             }
             catch (Exception ex)
             {
-                _log.LogDebug($"AsHistoryPrefsInitalDate * failed {ex.Message}");
+                _log.LogDebug($"AsHistoryPrefsInitialDate * failed {ex.Message}");
             }
 
 

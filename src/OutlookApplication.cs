@@ -558,9 +558,9 @@ namespace ActOutlookAddIn
 			{
 				// Messages sent before the initial preference setup date are skipped, so mail
 				// older than the recording setup is not back-filled.
-				if (HistoryRecordingOptions.InitialPrefSetupdate > mailItemData.SentOn)
+				if (HistoryRecordingOptions.InitialPrefSetupDate > mailItemData.SentOn)
 				{
-					_log.LogDebug($"{nameof(AddReceivedEmailToHistory)} * Received time" + String.Format("{0:u}", mailItemData.SentOn) + "< initialPrefSetupDate" + HistoryRecordingOptions.InitialPrefSetupdate);
+					_log.LogDebug($"{nameof(AddReceivedEmailToHistory)} * Received time" + String.Format("{0:u}", mailItemData.SentOn) + "< initialPrefSetupDate" + HistoryRecordingOptions.InitialPrefSetupDate);
 					return true;
 				}
 

@@ -184,7 +184,7 @@ namespace ActOutlookAddIn.Dialogs
                 _log.LogDebug(">>SetChangedPreferences");
                 // MaxValue means setup has never been saved; the two timestamps always differ, so
                 // the setup date is always recorded that first time.
-                if (HistoryRecordingOptions.InitialPrefSetupdate == DateTime.MaxValue)
+                if (HistoryRecordingOptions.InitialPrefSetupDate == DateTime.MaxValue)
                 {
                     _log.LogDebug("SetChangedPreferences - Set InitialSetupDate date " + DateTime.Now.ToString());
                     AddChangedPreference(DateTime.Now, DateTime.Now.AddMinutes(-1), HistoryRecordingOptions.AAINITIALSETUPDATE);
