@@ -265,7 +265,7 @@ namespace ActOutlookAddIn.Dialogs
                 _isGroupView = value;
                 if (_isGroupView && !_groupsSearched)
                 {
-                    var x = System.Threading.Tasks.Task.Run(LoadGroups);
+                    System.Threading.Tasks.Task.Run(LoadGroups);
                 }
 
                 if (IsGroupView)
@@ -641,7 +641,7 @@ namespace ActOutlookAddIn.Dialogs
             return string.Join(";", list);
         }
 
-        public bool CanCancel(object cancel)
+        public bool CanCancel(object context)
         {
             return true;
         }
@@ -687,8 +687,8 @@ namespace ActOutlookAddIn.Dialogs
         {
             _client = client;
             _logSupport = logSupport;
-            Contacts = new BindingList<Act.Outlook.WebAPI.Contracts.Contact> { };
-            Selected = new BindingList<Act.Outlook.WebAPI.Contracts.Contact> { };
+            Contacts = new BindingList<Act.Outlook.WebAPI.Contracts.Contact>();
+            Selected = new BindingList<Act.Outlook.WebAPI.Contracts.Contact>();
             Mode = ViewMode.ContactPicker;
         }
 

@@ -46,7 +46,7 @@ namespace ActOutlookAddIn.Dialogs
 
         public AttachContacts()            
         {
-            _log = (ILogSupport)ServiceContainer.Current.Get<ILogSupport>();
+            _log = ServiceContainer.Current.Get<ILogSupport>();
             _log.LogDebug(">>AttachContacts");
 
             InitializeComponent();
@@ -86,7 +86,7 @@ namespace ActOutlookAddIn.Dialogs
             {
                 // This is an ordinal, case-insensitive substring match. For example, "ann" matches
                 // "Joanne Smith".
-                matched = contact.FullName.IndexOf(lookfor, StringComparison.OrdinalIgnoreCase) != -1 ? true : false;
+                matched = contact.FullName.IndexOf(lookfor, StringComparison.OrdinalIgnoreCase) != -1;
             }
             return matched;
         }

@@ -81,11 +81,11 @@ namespace ActOutlookAddIn.Dialogs
             endTimeCombo.SelectionChanged += new SelectionChangedEventHandler(EndTimeCombo_SelectionChanged);
 
             startDate.SelectedDate = DateTime.Today;
-            int currentTime = (DateTime.Now.Hour * 2);
+            int startTimeIndex = DateTime.Now.Hour * 2;
             // Rounds down to the hour. At 09:47 this gives index 18 (09:00), and the start-time
             // handler moves the end to index 20 (10:00). At 23:xx, index 46 moves the end to 00:30
             // on the next day.
-            startTimeCombo.SelectedIndex = currentTime;
+            startTimeCombo.SelectedIndex = startTimeIndex;
 
             this.regarding.Text = regarding;
             this.details.Text = details;
@@ -137,9 +137,7 @@ namespace ActOutlookAddIn.Dialogs
         public bool? ShowDialog(bool doInterop)
         {
             System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
-            var process = System.Diagnostics.Process.GetCurrentProcess();
-            var hwnd = process.MainWindowHandle;
-            helper.Owner = hwnd;
+            helper.Owner = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
             return ShowDialog();
         }
 
@@ -260,7 +258,7 @@ namespace ActOutlookAddIn.Dialogs
                 }
                 else
                 {
-                    sdate = (DateTime?)DateTime.Today;
+                    sdate = DateTime.Today;
                 }
                 string selectedTime = startTimeCombo.Text;
 
@@ -278,9 +276,7 @@ namespace ActOutlookAddIn.Dialogs
                         {
                             // Only the time of day from the parsed text is kept; "2:30 PM" adds
                             // 14:30 to the chosen date.
-                            TimeSpan tspan = time.TimeOfDay;
-                            time = sdate.Value.Add(tspan);
-                            sdate = time;
+                            sdate = sdate.Value.Add(time.TimeOfDay);
                         }
                     }
                     catch (System.Exception)
@@ -307,7 +303,7 @@ namespace ActOutlookAddIn.Dialogs
                 }
                 else
                 {
-                    edate = (DateTime?)DateTime.Today;
+                    edate = DateTime.Today;
                 }
                 string selectedTime = endTimeCombo.Text;
 
@@ -323,9 +319,7 @@ namespace ActOutlookAddIn.Dialogs
                         }
                         else
                         {
-                            TimeSpan tspan = time.TimeOfDay;
-                            time = edate.Value.Add(tspan);
-                            edate = time;
+                            edate = edate.Value.Add(time.TimeOfDay);
                         }
                     }
                     catch (System.Exception)
@@ -440,8 +434,7 @@ namespace ActOutlookAddIn.Dialogs
             get
             {
                 // Null when no type is selected.
-                ActivityType actType = typeCombo.SelectedItem as ActivityType;
-                return actType;
+                return typeCombo.SelectedItem as ActivityType;
             }
         }
 
@@ -488,7 +481,7 @@ namespace ActOutlookAddIn.Dialogs
 
             // The dialog result is not checked. Whatever vm.Selected holds afterwards replaces the
             // invitees, unless it is empty, in which case the earlier invitees stay.
-            var result = dlg.ShowDialog();
+            dlg.ShowDialog();
             if ((vm.Selected == null) || (vm.Selected.Count == 0))
                 return;
             BindingList<Contact> attendees = vm.Selected;
@@ -526,12 +519,12 @@ namespace ActOutlookAddIn.Dialogs
                     return family;
                 foreach (Contact c in Invitees)
                 {
-                    EmbeddedActivityContact aa = new EmbeddedActivityContact()
+                    EmbeddedActivityContact activityContact = new EmbeddedActivityContact()
                     {
                         DisplayName = c.FullName,
                         Id = c.Id
                     };
-                    family.Add(aa);
+                    family.Add(activityContact);
                 }
                 return family;
             }
@@ -556,8 +549,7 @@ namespace ActOutlookAddIn.Dialogs
             }
             else
             {
-                string msg = Properties.Resources.NoContactsSelectedMsg;
-                MessageBox.Show(msg);
+                MessageBox.Show(Properties.Resources.NoContactsSelectedMsg);
             }
         }
     }

@@ -10,33 +10,33 @@ namespace ActOutlookAddIn.Dialogs
         /// <summary>
         /// UI culture name such as "de-DE"; it must be set before ConfigureStrings reads it.
         /// </summary>
-        private string _info = "";
+        private string _uiCultureName = "";
         public FailedToConnectMessageForm()
         {
             // Controls must exist before ConfigureStrings writes their text.
             InitializeComponent();
-            _info = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
+            _uiCultureName = System.Threading.Thread.CurrentThread.CurrentUICulture.Name;
             ConfigureStrings();
         }
 
         private void ConfigureStrings()
         {
-            string info = "en-us";
+            string helpLanguage = "en-us";
             lblMessage.Text = Properties.Resources.FailedToConnectDialog_lblMessage_Text;
             this.Text = Properties.Resources.FailedToConnectDialog_Title_Text;
             btnClose.Text = Properties.Resources.FailedToConnectDialog_BtnClose_Text;
             // Only the language part counts, so "fr-CA" gives "fr". Any language other than German
             // or French keeps "en-us".
-            switch (_info.ToLower().Split('-')[0])
+            switch (_uiCultureName.ToLower().Split('-')[0])
             {
                 case "de":
-                    info = "de";
+                    helpLanguage = "de";
                     break;
                 case "fr":
-                    info = "fr";
+                    helpLanguage = "fr";
                     break;
             }
-            lnkActHelpUrl.Text = string.Format("https://help.vendor.example/hc/{0}/articles/360024432653", info);
+            lnkActHelpUrl.Text = string.Format("https://help.vendor.example/hc/{0}/articles/360024432653", helpLanguage);
 
         }
 

@@ -145,7 +145,7 @@ namespace ActOutlookAddIn.Dialogs
 			{
 				// Any casing of "true" counts as success; any other value closes the window. A
 				// null status throws, and the catch leaves the window open.
-				this.isLoggedIn = (status.ToLower() == "true") ? true : false;
+				this.isLoggedIn = status.ToLower() == "true";
 				if (!isLoggedIn)
 				{
 					//Login unsuccessful, close the window
