@@ -41,16 +41,16 @@ namespace ActOutlookAddIn
         public Logger ()
 		{
 			// Retrieve the DebugLog application setting.
-            object logSetting =  ConfigurationManager.AppSettings["DebugLog"];
+            string logSetting =  ConfigurationManager.AppSettings["DebugLog"];
 
             // Logging is on when the setting is missing or set to true
-            _logging = logSetting == null || logSetting.ToString().ToLower() == "true" ? true : false;
+            _logging = logSetting == null || logSetting.ToLower() == "true";
             if (_logging)
             {
                 string myDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"ActOutlookAddIn");
                 if (!Directory.Exists(myDir))
                 {
-                    DirectoryInfo di = Directory.CreateDirectory(myDir);
+                    Directory.CreateDirectory(myDir);
                 }
                 // One file per Logger instance, named by creation time to the second, so two
                 // loggers made in the same second share a file: each opens it for appending only

@@ -37,7 +37,7 @@ namespace ActOutlookAddIn
             {
                 try
                 {
-                    Folder outlookContacts = Globals.ThisAddIn.outlookApplicationWrapper.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Folder; ;
+                    Folder outlookContacts = Globals.ThisAddIn.outlookApplicationWrapper.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Folder;
                     Folders subFolders = outlookContacts?.Folders;
                     // Prefix match, so renamed copies such as "Act! Address Book (2)" are also
                     // found.

@@ -14,10 +14,6 @@ namespace ActOutlookAddIn
 	using System.Runtime.Caching;
 	using System.Runtime.InteropServices;
 	using Exception = System.Exception;
-	using BCCTYPE = HashSet<OlMailRecipientType>;
-	using CCTYPE = HashSet<OlMailRecipientType>;
-	using ORIGINATORTYPE = HashSet<OlMailRecipientType>;
-	using TOTYPE = HashSet<OlMailRecipientType>;
 
 	// ubiquitous services provided by the add-in
 	public partial class OutlookApplication
@@ -118,8 +114,8 @@ namespace ActOutlookAddIn
 				return _fields;
 
 			// get email fields
-			var cacheClient = ServiceContainer.Current.Get<IMetadataClient>();
-			var dbFields = await cacheClient.GetContactEmailFields(AddinAPIHelper.CancellationToken);
+			var metadataClient = ServiceContainer.Current.Get<IMetadataClient>();
+			var dbFields = await metadataClient.GetContactEmailFields(AddinAPIHelper.CancellationToken);
 			if (dbFields.StatusCode == HttpStatusCode.OK)
 			{
 				_fields = dbFields.Result.Select(f => f.name).ToList();
@@ -553,8 +549,8 @@ namespace ActOutlookAddIn
 
 			var senderEmailAddress = mailItemData.Originator.EmailAddress;
 			var fields = await EmailFields();
-			var contact = await ServiceContainer.Current.Get<IContactService>().GetContactFromEmail(senderEmailAddress, fields);
-			if (contact != null)
+			var contacts = await ServiceContainer.Current.Get<IContactService>().GetContactFromEmail(senderEmailAddress, fields);
+			if (contacts != null)
 			{
 				// Messages sent before the initial preference setup date are skipped, so mail
 				// older than the recording setup is not back-filled.
@@ -567,11 +563,11 @@ namespace ActOutlookAddIn
 				// Determine if users are to be attached and remove those that are if marked to do so
 				if (!HistoryRecordingOptions.AdminAllowAttachUsers)
 				{
-					contact.RemoveAll(c => c.IsUser == true);
+					contacts.RemoveAll(c => c.IsUser == true);
 				}
 				var activityService = ServiceContainer.Current.Get<IActivityService>();
 				//AARcvdHistoryType also reassigned to latest values at the beginning of each email request
-				var historyId = await activityService.AddHistory(contact, mailItemData, HistoryRecordingOptions.AARcvdHistoryType, HistoryRecordingOptions.AARcvdHistoryIsPrivate);
+				var historyId = await activityService.AddHistory(contacts, mailItemData, HistoryRecordingOptions.AARcvdHistoryType, HistoryRecordingOptions.AARcvdHistoryIsPrivate);
 			}
 			else
 			{
@@ -644,7 +640,7 @@ namespace ActOutlookAddIn
 
 		private bool MailItemIsCached(MailItem mailItem)
 		{
-			bool queued = false;
+			bool cached = false;
 			
 			lock (EmailEntryIdCache)
 			{
@@ -656,11 +652,11 @@ namespace ActOutlookAddIn
 				if (EmailEntryIdCache.AddOrGetExisting(mailItemEntryID, Application.GetObjectReference(mailItem, OlReferenceType.olWeak), EmailEntryIdCacheEvictionPolicy) != null)
 				{
 					_log.LogDebug($"MailItemCached * {mailItemEntryID} {mailItem.Subject} {new string(mailItem.HTMLBody.Take(30).ToArray())} ({mailItem.Size}) already cached");
-					queued = true;
+					cached = true;
 				}
 			}
 
-			return queued;
+			return cached;
 		}
 
 		/// <summary>
@@ -696,19 +692,19 @@ namespace ActOutlookAddIn
 			private const string PR_MESSAGE_FLAGS = "http://schemas.microsoft.com/mapi/proptag/0x0E070003";
 			private const string PR_MSGFLAG_UNSENT = "http://schemas.microsoft.com/mapi/proptag/0x10800003";
 			private static readonly ILogSupport _log = ServiceContainer.Current.Get<ILogSupport>();
-			public static HashSet<OlMailRecipientType> ORIGINATORTYPE = new ORIGINATORTYPE()
+			public static HashSet<OlMailRecipientType> ORIGINATORTYPE = new HashSet<OlMailRecipientType>()
 			{
 				OlMailRecipientType.olOriginator
 			};
-			public static HashSet<OlMailRecipientType> TOTYPE = new TOTYPE()
+			public static HashSet<OlMailRecipientType> TOTYPE = new HashSet<OlMailRecipientType>()
 			{
 				OlMailRecipientType.olTo
 			};
-			public static HashSet<OlMailRecipientType> CCTYPE = new CCTYPE()
+			public static HashSet<OlMailRecipientType> CCTYPE = new HashSet<OlMailRecipientType>()
 			{
 				OlMailRecipientType.olCC
 			};
-			public static HashSet<OlMailRecipientType> BCCTYPE = new BCCTYPE()
+			public static HashSet<OlMailRecipientType> BCCTYPE = new HashSet<OlMailRecipientType>()
 			{
 				OlMailRecipientType.olBCC
 			};
@@ -829,12 +825,11 @@ namespace ActOutlookAddIn
 				{
 					// Removes img tags, including an optional closing tag, whatever their case. If
 					// the regex throws, the html is returned unchanged.
-					string cleanHTML = System.Text.RegularExpressions.Regex.Replace(html, @"<img\s[^>]*>(?:\s*?</img>)?", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-					html = cleanHTML;
+					html = System.Text.RegularExpressions.Regex.Replace(html, @"<img\s[^>]*>(?:\s*?</img>)?", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 				}
 				catch (Exception ex)
 				{
-					_log.LogDebug("MailItemData.RemoveAllImageNotes error: " + ex.Message.ToString());
+					_log.LogDebug("MailItemData.RemoveAllImageNotes error: " + ex.Message);
 				}
 				return html;
 			}
