@@ -14,8 +14,8 @@ using Xunit;
 namespace ActOutlookAddIn.Tests
 {
     /// <summary>
-    /// Jobs 4 to 7: accepted meeting to activity, Create Contact, Create Activity and Attach to
-    /// Contacts, up to where their WPF dialogs start (the service calls they end in).
+    /// Accepted meeting to activity, Create Contact, Create Activity and Attach to Contacts, up to
+    /// where their WPF dialogs start (the service calls they end in).
     /// </summary>
     [Collection("AddIn")]
     public class ActivityTests

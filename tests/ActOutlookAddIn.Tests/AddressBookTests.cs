@@ -14,7 +14,7 @@ using Xunit;
 namespace ActOutlookAddIn.Tests
 {
     /// <summary>
-    /// Job 12: the address book's view model against the server. Under Mono only a search by name
+    /// The address book's view model against the server. Under Mono only a search by name
     /// that finds contacts runs: FieldSearchBy's setter, MovePrevious and MoveNext (and so a search
     /// that finds nothing) name WPF's CommandManager.
     /// </summary>

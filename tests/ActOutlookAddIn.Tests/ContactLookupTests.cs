@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Matching mail addresses to contacts, which jobs 2, 3, 4, 6 and 8 rest on.</summary>
+    /// <summary>Matching mail addresses to contacts, which mail history, meetings, Create Activity and Quick Attach rest on.</summary>
     [Collection("AddIn")]
     public class ContactLookupTests
     {

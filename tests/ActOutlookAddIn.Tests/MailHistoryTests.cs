@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Job 2: sent mail recorded as history; job 3: received mail recorded as history.</summary>
+    /// <summary>Sent mail recorded as history; received mail recorded as history.</summary>
     [Collection("AddIn")]
     public class MailHistoryTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Job 10: Change Preferences (the save and the options it feeds).</summary>
+    /// <summary>Change Preferences (the save and the options it feeds).</summary>
     [Collection("AddIn")]
     public class PreferenceTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Job 8: Quick Attach to Contacts, clicked on the ribbon with mails selected.</summary>
+    /// <summary>Quick Attach to Contacts, clicked on the ribbon with mails selected.</summary>
     [Collection("AddIn")]
     public class QuickAttachTests
     {

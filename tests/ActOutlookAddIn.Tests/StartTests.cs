@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Job 1: start and sign-in.</summary>
+    /// <summary>Start and sign-in.</summary>
     [Collection("AddIn")]
     public class StartTests
     {
@@ -77,7 +77,7 @@ namespace ActOutlookAddIn.Tests
         [Fact]
         public void SynchronizeNowLooksForTheSyncProgramUnderTheSavedInstallPath()
         {
-            // Job 9 runs here up to Windows' user32; it rests on the install path the installer saved.
+            // Synchronize Now runs here up to Windows' user32; it rests on the install path the installer saved.
             Assert.Equal(Path.GetDirectoryName(typeof(AddInFixture).Assembly.Location), AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Windows));
             Assert.Null(AddinISPAHelper.GetActInstallPath(AddinISPAHelper.ServiceProviderType.Web));
         }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ActOutlookAddIn.Tests
 {
-    /// <summary>Job 14: the CSV test data one folder above the working folder.</summary>
+    /// <summary>The CSV test data one folder above the working folder.</summary>
     [Collection("AddIn")]
     public class TestDataTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ActOutlookAddIn.Tests
 {
     /// <summary>
-    /// Job 13: window tracking. Quit is not raised: it would empty the lists the other tests share.
+    /// Window tracking. Quit is not raised: it would empty the lists the other tests share.
     /// </summary>
     [Collection("AddIn")]
     public class WindowTests
